@@ -38,6 +38,10 @@ public class AnnouncementManager : MonoBehaviour
     {
         screenManager = ScreenManager.Instance;
     }
+    void Update()
+    {
+        CheckBackCall();
+    }
     void FixedUpdate()
     {
         if (screenManager.announcementScreen.activeInHierarchy)

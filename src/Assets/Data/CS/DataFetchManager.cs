@@ -136,7 +136,7 @@ public class DataFetchManager : MonoBehaviour
     #region DataFetch Orchestration
 
     //Data Fetch Orchestration according to content type
-    public void DataFetch(PlaylistDataClass playlist, int dataClear, bool firstTime = false)
+    public void DataFetch(PlaylistDataClass playlist, int dataClear = -1, bool firstTime = false)
     {
         if (screenManager.isReBrand)
         {

@@ -38,6 +38,7 @@ public class AllLoginManager : MonoBehaviour
     [SerializeField] private TMP_InputField deviceCodeInput;
 
     public enum fromForBack { none, fromAddPlaylist }
+    public enum allLoginData { loginWithXstream = 1, loginWithM3U = 2, loginWithOneStalker = 4, loginWithCode = 5 }
     [HideInInspector] public fromForBack backCheck;
 
     //Login With Playlist For Edit

@@ -1,0 +1,115 @@
+// The host's scene: the app's GameObjects and the references a saved Unity scene would hold.
+using System.Collections.Generic;
+using System.Reflection;
+using EnhancedUI.EnhancedScroller;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace PurpleExample
+{
+    public static class Scene
+    {
+        const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+        // Prefabs live under an inactive root, as assets outside the scene do.
+        static GameObject prefabs;
+
+        public static void Build(string reBrandCode = null)
+        {
+            prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+
+            ScreenManager screen = Add<ScreenManager>();
+            screen.isReBrand = !string.IsNullOrEmpty(reBrandCode);
+            screen.reBrandCode = reBrandCode;
+            Add<PurpleDB>();
+            Add<SettingManager>();
+            Add<ImageCacheManager>();
+            Add<FavHisManager>();
+            Add<DataFetchManager>();
+            DeshBoardManager deshBoard = Add<DeshBoardManager>();
+            DetailManager detail = Add<DetailManager>();
+            Add<ProfileManager>();
+            Add<PlaylistManager>();
+            AllLoginManager allLogin = Add<AllLoginManager>();
+            Add<PurpleLoginManager>();
+            Add<AnnouncementManager>();
+
+            // Overlays and popups start hidden in the scene.
+            foreach (string name in new[] { "announcementScreen", "loader", "toastObject", "exitPopup", "loadDataPopup" })
+                Get<GameObject>(screen, name).SetActive(false);
+
+            // Auto-hiding controls of the full-screen players.
+            FSLiveTvPlayer live = detail.fsLiveTvPlayer;
+            LiveTvControllerHide liveHide = live.gameObject.AddComponent<LiveTvControllerHide>();
+            Set(liveHide, "controllerPanel", Get<GameObject>(live, "controllerObj"));
+            Set(liveHide, "contentScroll", Get<GameObject>(live, "contentBtnScrollObj"));
+            Set(liveHide, "trackGroup", Get<GameObject>(live, "trackGroup"));
+            Set(liveHide, "epgListObj", Get<GameObject>(live, "epgListScrollObj"));
+            foreach (MonoBehaviour player in new MonoBehaviour[] { detail.fsMoviePlayer, detail.fsSeriesPlayer })
+                Set(player.gameObject.AddComponent<MovieController>(), "trackGroup", Get<GameObject>(player, "trackGroup"));
+
+            // A list the user scrolls with keys and the mouse wheel.
+            ScrollRect categories = Get<ScrollRect>(detail, "allCategoryScroll");
+            categories.gameObject.AddComponent<MyCusmotScroll>();
+            categories.gameObject.AddComponent<CustomScrollOnMouseWheel>();
+
+            // Each scroll controller makes cells of its own type.
+            CellPrefab<DetailContentBtnController, DetailContentBtn>();
+            CellPrefab<EpisodeBtnController, EpisodeBtn>();
+            CellPrefab<EpgListScrollController, EpgListObj>();
+            CellPrefab<LiveMediaScroll, LiveMediaButton>();
+            CellPrefab<MovieMediaScroll, MovieMediaButton>();
+            CellPrefab<SeriesMediaScroll, SeriesMediaButton>();
+            CellPrefab<CatchUpDetailBtnController, CatchUpDetailBtn>();
+
+            // The dashboard's tab buttons: Live TV, Movies, Series, Catch Up, each with an icon and a label.
+            var tabs = new List<Button>();
+            foreach (string tab in new[] { "Live TV", "Movies", "Series", "Catch Up" })
+            {
+                Button button = new GameObject(tab).AddComponent<Button>();
+                button.transform.SetParent(deshBoard.transform);
+                new GameObject("Icon").AddComponent<Image>().transform.SetParent(button.transform);
+                TMP_Text label = new GameObject("Label").AddComponent<TextMeshProUGUI>();
+                label.transform.SetParent(button.transform);
+                label.text = tab;
+                tabs.Add(button);
+            }
+            Set(deshBoard, "dataScrollButtons", tabs);
+
+            // Tab order of the login form.
+            var order = new List<GameObject>();
+            foreach (string name in new[] { "playlistNameInput", "playlistURLInput", "passwordInput", "epgURLInput" })
+                order.Add(Get<Component>(allLogin, name).gameObject);
+            order.Add(Get<GameObject>(allLogin, "submitButton"));
+            Set(allLogin, "tabOrderObjects", order);
+        }
+
+        static T Add<T>() where T : MonoBehaviour => new GameObject(typeof(T).Name).AddComponent<T>();
+
+        static void CellPrefab<TController, TCell>() where TController : MonoBehaviour where TCell : EnhancedScrollerCellView
+        {
+            foreach (TController controller in Object.FindObjectsOfType<TController>())
+            {
+                GameObject cell = new GameObject(typeof(TCell).Name);
+                cell.transform.SetParent(prefabs.transform);
+                Set(controller, "cellViewPrefab", cell.AddComponent<TCell>());
+            }
+        }
+
+        public static FieldInfo Field(object owner, string name)
+        {
+            for (System.Type t = owner.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, Fields | BindingFlags.DeclaredOnly);
+                if (f != null) return f;
+            }
+            throw new System.ArgumentException(owner.GetType().Name + " has no field " + name);
+        }
+
+        public static T Get<T>(object owner, string name) => (T)Field(owner, name).GetValue(owner);
+
+        static void Set(object owner, string name, object value) => Field(owner, name).SetValue(owner, value);
+    }
+}

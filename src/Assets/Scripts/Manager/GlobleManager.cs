@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Networking;
+
+public static class GlobleManager
+{
+    public enum RequestType { GET, POST, PUT, DELETE }
+
+    private const string PurpleLoginKey = "PurpleLogin";
+    private const string PurplePasswordKey = "PurplePassword";
+    private const string LastPlaylistKey = "LastPlaylist";
+    private const string LastProfileKey = "LastProfile";
+
+    #region Api Request
+
+    public static void SendApiRequest(string url, RequestType requestType, Dictionary<string, string> header, string headers, WWWForm form, Action<string> onSuccess, Action<string> onError, bool showError = true)
+    {
+        UnityWebRequest request;
+        if (form != null)
+        {
+            request = UnityWebRequest.Post(url, form);
+            request.method = requestType.ToString();
+        }
+        else
+        {
+            request = new UnityWebRequest(url, requestType.ToString());
+            if (!string.IsNullOrEmpty(headers))
+            {
+                request.uploadHandler = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(headers));
+            }
+        }
+        request.downloadHandler = new DownloadHandlerBuffer();
+
+        if (header != null)
+        {
+            foreach (KeyValuePair<string, string> h in header)
+            {
+                request.SetRequestHeader(h.Key, h.Value);
+            }
+        }
+
+        request.SendWebRequest().completed += _ =>
+        {
+            string text = request.downloadHandler.text;
+            if (request.result == UnityWebRequest.Result.Success)
+            {
+                onSuccess?.Invoke(text);
+            }
+            else
+            {
+                string error = request.error + " " + text;
+                if (showError)
+                {
+                    ScreenManager.Instance.ShowToast(error, 2f);
+                }
+                onError?.Invoke(error);
+            }
+            request.Dispose();
+        };
+    }
+
+    #endregion
+
+    #region Player Prefs
+
+    public static void SavePurpleLogin(PurpleLoginDataClass login)
+    {
+        PlayerPrefs.SetString(PurpleLoginKey, JsonUtility.ToJson(login));
+        PlayerPrefs.Save();
+    }
+
+    public static PurpleLoginDataClass GetPurplelogin() => JsonUtility.FromJson<PurpleLoginDataClass>(PlayerPrefs.GetString(PurpleLoginKey));
+
+    public static bool HasPurpleLogin() => !string.IsNullOrEmpty(PlayerPrefs.GetString(PurpleLoginKey));
+
+    public static void DeletePurpleLogin()
+    {
+        PlayerPrefs.DeleteKey(PurpleLoginKey);
+        PlayerPrefs.Save();
+    }
+
+    public static void SavePurplePassword(string password)
+    {
+        PlayerPrefs.SetString(PurplePasswordKey, password);
+        PlayerPrefs.Save();
+    }
+
+    public static string GetPurplePassword() => PlayerPrefs.GetString(PurplePasswordKey);
+
+    public static void SaveLastPlaylist(string localId)
+    {
+        PlayerPrefs.SetString(LastPlaylistKey, localId);
+        PlayerPrefs.Save();
+    }
+
+    public static string GetLastPlaylist() => PlayerPrefs.GetString(LastPlaylistKey);
+
+    public static void RemoveLastPlaylist()
+    {
+        PlayerPrefs.DeleteKey(LastPlaylistKey);
+        PlayerPrefs.Save();
+    }
+
+    public static void SaveLastProfile(string profileId)
+    {
+        PlayerPrefs.SetString(LastProfileKey, profileId);
+        PlayerPrefs.Save();
+    }
+
+    public static string GetLastProfile() => PlayerPrefs.GetString(LastProfileKey);
+
+    #endregion
+}
