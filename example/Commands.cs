@@ -76,8 +76,7 @@ namespace PurpleExample
 
         // The active instantiated components of a type, in the order the user sees them.
         public static List<Component> Clones(string typeName) => Components(typeName)
-            .Where(c => c.name.EndsWith("(Clone)") || c.gameObject.name.EndsWith("(Clone)"))
-            .Where(c => c.gameObject.activeInHierarchy)
+            .Where(c => !Scene.Own.Contains(c) && c.gameObject.activeInHierarchy)
             .GroupBy(c => c.transform.parent)
             .SelectMany(g => g.OrderBy(c => c is EnhancedScrollerCellView cell ? cell.dataIndex : c.transform.GetSiblingIndex()))
             .ToList();
@@ -91,6 +90,7 @@ namespace PurpleExample
         static IEnumerable<string> Texts(Component c) => AllFields(c.GetType())
             .Where(f => typeof(TMP_Text).IsAssignableFrom(f.FieldType))
             .Select(f => f.GetValue(c) as TMP_Text)
+            .DefaultIfEmpty(c.GetComponentInChildren<TMP_Text>())
             .Where(t => t != null && t.gameObject.activeSelf && !string.IsNullOrEmpty(t.text))
             .Select(t => t.text.Replace("\n", " "));
 
@@ -98,6 +98,7 @@ namespace PurpleExample
         {
             string[] parts = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             Component item = Clones(parts[0])[int.Parse(parts[1]) - 1];
+            if (parts.Length < 3 && item is Button button) return Click(button);
             FieldInfo field = parts.Length > 2 ? Scene.Field(item, parts[2]) : AllFields(item.GetType()).First(f => f.FieldType == typeof(Button));
             return Click((Button)field.GetValue(item));
         }

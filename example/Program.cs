@@ -56,7 +56,7 @@ namespace PurpleExample
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine("error: " + (e.InnerException ?? e).Message);
+                    Console.WriteLine("error: " + (e.InnerException ?? e));
                 }
             }
             return 0;

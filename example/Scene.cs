@@ -36,6 +36,19 @@ namespace PurpleExample
             Add<PurpleLoginManager>();
             Add<AnnouncementManager>();
 
+            // Prefabs are assets, not live scene objects.
+            foreach ((Component owner, string field) in new (Component, string)[] {
+                (Find<PlaylistManager>(), "playlistPrefab"), (Find<ProfileManager>(), "profilePrefab"),
+                (Find<ProfileManager>(), "piCategoryPrefab"), (Find<AnnouncementManager>(), "announceObjPrefab"),
+                (detail, "categoryBtn"), (detail, "catchUpDateButtonPrefab"), (detail, "seasonBtnPrefab") })
+            {
+                object prefab = Field(owner, field).GetValue(owner);
+                GameObject go = prefab as GameObject ?? ((Component)prefab).gameObject;
+                go.transform.SetParent(prefabs.transform);
+                if (prefab is PICategoryPrefab category)
+                    Get<Component>(category, "piButtonPrefab").transform.SetParent(prefabs.transform);
+            }
+
             // Overlays and popups start hidden in the scene.
             foreach (string name in new[] { "announcementScreen", "loader", "toastObject", "exitPopup", "loadDataPopup" })
                 Get<GameObject>(screen, name).SetActive(false);
@@ -69,6 +82,7 @@ namespace PurpleExample
             foreach (string tab in new[] { "Live TV", "Movies", "Series", "Catch Up" })
             {
                 Button button = new GameObject(tab).AddComponent<Button>();
+                button.gameObject.AddComponent<Image>();
                 button.transform.SetParent(deshBoard.transform);
                 new GameObject("Icon").AddComponent<Image>().transform.SetParent(button.transform);
                 TMP_Text label = new GameObject("Label").AddComponent<TextMeshProUGUI>();
@@ -84,7 +98,14 @@ namespace PurpleExample
                 order.Add(Get<Component>(allLogin, name).gameObject);
             order.Add(Get<GameObject>(allLogin, "submitButton"));
             Set(allLogin, "tabOrderObjects", order);
+
+            Own = new HashSet<Component>(UnityHost.FindAll<Component>());
         }
+
+        // The scene's own components; whatever the program instantiates later is not among them.
+        public static HashSet<Component> Own { get; private set; }
+
+        static T Find<T>() where T : Object => Object.FindObjectOfType<T>();
 
         static T Add<T>() where T : MonoBehaviour => new GameObject(typeof(T).Name).AddComponent<T>();
 

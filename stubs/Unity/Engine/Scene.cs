@@ -266,9 +266,11 @@ namespace UnityEngine
                 {
                     foreach (FieldInfo field in t.GetFields(InstanceMembers))
                     {
-                        if (IsSerialized(field) && typeof(Object).IsAssignableFrom(field.FieldType) && field.GetValue(c) == null)
+                        if (IsSerialized(field) && field.GetValue(c) == null)
                         {
-                            field.SetValue(c, MakeBlank(field.FieldType, field.Name, c.transform));
+                            field.SetValue(c, typeof(Object).IsAssignableFrom(field.FieldType)
+                                ? MakeBlank(field.FieldType, field.Name, c.transform)
+                                : MakePlain(field.FieldType, 0));
                         }
                     }
                 }
@@ -278,6 +280,26 @@ namespace UnityEngine
                 fillDepth--;
                 filling.Remove(type);
             }
+        }
+
+        // As Unity's serializer does: a serialized [Serializable] class or List<T> is never null.
+        private static object MakePlain(Type type, int depth)
+        {
+            bool list = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
+            if (depth > MaxFillDepth || !(list || (type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && !type.IsAbstract && type != typeof(string)
+                && !typeof(IEnumerable).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)))
+            {
+                return null;
+            }
+            object value = Activator.CreateInstance(type);
+            foreach (FieldInfo field in list ? new FieldInfo[0] : type.GetFields(InstanceMembers & ~BindingFlags.DeclaredOnly))
+            {
+                if (IsSerialized(field) && !typeof(Object).IsAssignableFrom(field.FieldType) && field.GetValue(value) == null)
+                {
+                    field.SetValue(value, MakePlain(field.FieldType, depth + 1));
+                }
+            }
+            return value;
         }
 
         private static bool IsSerialized(FieldInfo field)
