@@ -49,9 +49,17 @@ namespace PurpleExample
                     Get<Component>(category, "piButtonPrefab").transform.SetParent(prefabs.transform);
             }
 
-            // Overlays and popups start hidden in the scene.
+            // Overlays, popups and the full-screen players start hidden in the scene.
             foreach (string name in new[] { "announcementScreen", "loader", "toastObject", "exitPopup", "loadDataPopup" })
                 Get<GameObject>(screen, name).SetActive(false);
+            Get<GameObject>(Find<DataFetchManager>(), "skipPopup").SetActive(false);
+            Get<GameObject>(Find<PurpleLoginManager>(), "registerCompletePopup").SetActive(false);
+            Get<GameObject>(Find<PurpleLoginManager>(), "forgetPasswordPopup").SetActive(false);
+            Get<GameObject>(Find<AnnouncementManager>(), "openAnnouncePanel").SetActive(false);
+            Get<GameObject>(allLogin, "activateCodePanel").SetActive(false);
+            detail.allCategoryPanel.SetActive(false);
+            foreach (MonoBehaviour player in new MonoBehaviour[] { detail.fsLiveTvPlayer, detail.fsMoviePlayer, detail.fsSeriesPlayer })
+                player.gameObject.SetActive(false);
 
             // Auto-hiding controls of the full-screen players.
             FSLiveTvPlayer live = detail.fsLiveTvPlayer;
@@ -111,7 +119,7 @@ namespace PurpleExample
 
         static void CellPrefab<TController, TCell>() where TController : MonoBehaviour where TCell : EnhancedScrollerCellView
         {
-            foreach (TController controller in Object.FindObjectsOfType<TController>())
+            foreach (TController controller in UnityHost.FindAll<TController>())
             {
                 GameObject cell = new GameObject(typeof(TCell).Name);
                 cell.transform.SetParent(prefabs.transform);
