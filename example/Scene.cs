@@ -73,8 +73,8 @@ namespace PurpleExample
 
             // A list the user scrolls with keys and the mouse wheel.
             ScrollRect categories = Get<ScrollRect>(detail, "allCategoryScroll");
-            categories.gameObject.AddComponent<MyCusmotScroll>();
-            categories.gameObject.AddComponent<CustomScrollOnMouseWheel>();
+            Set(categories.gameObject.AddComponent<MyCusmotScroll>(), "scrollRect", categories);
+            Set(categories.gameObject.AddComponent<CustomScrollOnMouseWheel>(), "scrollRect", categories);
 
             // Each scroll controller makes cells of its own type.
             CellPrefab<DetailContentBtnController, DetailContentBtn>();

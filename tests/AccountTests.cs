@@ -110,6 +110,7 @@ public class AccountTests
 
         app.AddXtream();
         app.Until(() => app.Screen == "playlistScreen");
+        app.Wait(0.1f);
         app.Run("press PlaylistButtonPrefab 1");
         app.Until(() => app.Active("ScreenManager.loadDataPopup"));
         app.Run("click ScreenManager.loadDataNoButton");
@@ -129,7 +130,6 @@ public class AccountTests
     public void J4_Register_sends_the_form_and_shows_the_registered_popup()
     {
         using var app = new App();
-        HideLoginPopups(app);
         app.Run("call PurpleLoginManager.Button_Login_Register 1");
         app.Run("type PurpleLoginManager.firstName New");
         app.Run("type PurpleLoginManager.lastName Viewer");
@@ -229,7 +229,7 @@ public class AccountTests
     public void J6_Forgot_password_sends_the_mail_and_closes_the_popup()
     {
         using var app = new App();
-        Assert.True(app.Active("PurpleLoginManager.forgetPasswordPopup"));
+        Go(app, "PurpleLoginManager.forgetPasswordPopup").SetActive(true); // the scene's "Forgot password" button opens it; no script does
         app.Run("type PurpleLoginManager.emailForForget ada@purple.test");
         app.Run("call PurpleLoginManager.Button_SendMail");
         app.Until(() => !app.Active("PurpleLoginManager.forgetPasswordPopup"));
@@ -275,7 +275,6 @@ public class AccountTests
     public void J33_Tab_moves_through_login_fields_and_arrows_and_wheel_scroll_lists()
     {
         using var app = new App();
-        HideLoginPopups(app);
         app.Run("call PurpleLoginManager.Button_Skip");
         app.Run("call AllLoginManager.Button_PurpleLoginOption");
         app.Run("call PurpleLoginManager.email.Select");
@@ -336,12 +335,5 @@ public class AccountTests
     {
         app.Run("type PurpleLoginManager.email " + email);
         app.Run("type PurpleLoginManager.password " + password);
-    }
-
-    // The saved scene starts with these popups hidden; the example's scene leaves them as blanks that are shown.
-    static void HideLoginPopups(App app)
-    {
-        Go(app, "PurpleLoginManager.registerCompletePopup").SetActive(false);
-        Go(app, "PurpleLoginManager.forgetPasswordPopup").SetActive(false);
     }
 }

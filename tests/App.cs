@@ -77,6 +77,7 @@ public sealed class App : IDisposable
     public void OpenAndLoad()
     {
         Until(() => Commands.Clones("PlaylistButtonPrefab").Count > 0);
+        Wait(0.2f); // the button listens from its Start, a frame after it is made
         Run("press PlaylistButtonPrefab 1");
         Until(() => Active("ScreenManager.loadDataPopup") || Active("DataFetchManager.skipPopup") || Screen == "deshBoardScreen" || Screen == "profileScreen");
         if (Active("ScreenManager.loadDataPopup")) Run("click ScreenManager.loadDataYesButton");

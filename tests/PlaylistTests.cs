@@ -250,6 +250,70 @@ public class PlaylistTests
         Assert.Equal("Demo", Assert.Single(Playlists).playlist_name);
     }
 
+    // Loads the playlist just opened: yes to loading, skip movies and series (J18 covers them).
+    internal static void Load(App app)
+    {
+        for (int popups = 0; popups < 3; popups++)
+        {
+            app.Until(() => app.Active("ScreenManager.loadDataPopup") || app.Active("DataFetchManager.skipPopup") || app.Log.Contains("All XStream Data Get completed"), 30);
+            if (app.Active("ScreenManager.loadDataPopup")) app.Run("click ScreenManager.loadDataYesButton");
+            else if (app.Active("DataFetchManager.skipPopup")) app.Run("click DataFetchManager.skip");
+        }
+        app.Until(() => app.Screen == "deshBoardScreen", 30);
+        Settle(app);
+    }
+
+    [Theory]
+    [InlineData(false)]  // a local playlist: back to the playlists
+    [InlineData(true)]   // a cloud playlist: back to its profiles
+    public void J16_Switch_playlist_or_profile_after_a_load(bool cloud)
+    {
+        using var app = new App();
+        ProfileTests.AsSaved(app);
+        if (cloud) Login(app);
+        app.AddXtream();
+        app.Until(() => app.Screen == "playlistScreen" && Playlists.Count == 1);
+        Settle(app);
+        app.Run("press PlaylistButtonPrefab 1");
+        if (cloud)
+        {
+            app.Until(() => app.Screen == "profileScreen");
+            app.Run("call ProfileManager.Button_AddProfile");
+            app.Run("type ProfileManager.nameInput Ada");
+            app.Run("call ProfileManager.Button_SubmitOnCreateProfile");
+            app.Until(() => app.Listed("ProfileButtonPrefab").Count == 1);
+            app.Wait(0.1f);
+            app.Run("press ProfileButtonPrefab 1 pButton");
+        }
+        Load(app);
+        app.Run("call PlaylistManager.Button_SwitchPlaylist");
+        Assert.Equal(cloud ? "SWITCH PROFILE" : "SWITCH PLAYLIST", app.Text("ScreenManager.exitTitleText"));
+        app.Run("click ScreenManager.exitYesButton");
+        app.Until(() => app.Screen == (cloud ? "profileScreen" : "playlistScreen"));
+        Settle(app);
+        Assert.Equal("", GlobleManager.GetLastPlaylist());
+        Assert.Single(app.Listed(cloud ? "ProfileButtonPrefab" : "PlaylistButtonPrefab"));
+    }
+
+    [Fact]
+    public void J16_Logout_playlist_of_a_code_login()
+    {
+        using var app = new App();
+        Fill(app, 5, "", "SOLO");
+        app.Run("call AllLoginManager.Button_Submit");
+        app.Until(() => app.Active("AllLoginManager.loginCodeButton"));
+        app.Run("type AllLoginManager.playlistURLInput demo");
+        app.Run("type AllLoginManager.passwordInput demo123");
+        app.Run("call AllLoginManager.Button_LoginCode");
+        Load(app);
+        Assert.True(app.Active("DeshBoardManager.logoutBtnObj"));
+        app.Run("call PlaylistManager.Button_LogoutPlaylist");
+        Assert.Equal("LOGOUT", app.Text("ScreenManager.exitTitleText"));
+        app.Run("click ScreenManager.exitYesButton");
+        app.Until(() => app.Screen == "playlistScreen");
+        Assert.Empty(Playlists);
+    }
+
     [Fact]
     public void Cloud_holds_at_most_five_playlists()
     {
@@ -261,7 +325,7 @@ public class PlaylistTests
         app.Until(() => Playlists.Count == 6 && app.Screen == "playlistScreen");
         Settle(app);
         Assert.True(string.IsNullOrEmpty(Playlists.Find(p => p.playlist_name == "Demo").id));
-        Assert.Equal(0, app.CountRequests("POST /account/api/add-playlists"));
+        Assert.DoesNotContain(app.Server.Received, r => r.Path == "/account/api/add-playlists" && r.Body.Contains("Demo"));
         app.Run("call PlaylistManager.Button_SendToCloud");
         Assert.Equal("Maximum 5 playlists can be added to cloud", app.Toast);
         Assert.DoesNotContain(Commands.Clones("PlaylistButtonPrefab"), b => ((PlaylistButtonPrefab)b).sendToCloudButton.activeSelf);

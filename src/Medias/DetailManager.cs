@@ -438,7 +438,7 @@ public class DetailManager : MonoBehaviour
             {
                 Debug.Log("No LiveTv Found");
                 emptyError.text = "No LiveTv Found";
-                contentBtnScroll.liveCategoryContent.Clear();
+                contentBtnScroll.liveCategoryContent = new List<LiveContentDataClass>();
             }
             else
             {
@@ -452,7 +452,7 @@ public class DetailManager : MonoBehaviour
             if (filtered.Count == 0)
             {
                 emptyError.text = "No Movies Found";
-                contentBtnScroll.movieCategoryContent.Clear();
+                contentBtnScroll.movieCategoryContent = new List<MovieContentDataClass>();
             }
             else
             {
@@ -466,7 +466,7 @@ public class DetailManager : MonoBehaviour
             if (filtered.Count == 0)
             {
                 emptyError.text = "No Series Found";
-                contentBtnScroll.seriesCategoryContent.Clear();
+                contentBtnScroll.seriesCategoryContent = new List<SeriesContentDataClass>();
             }
             else
             {
@@ -480,7 +480,7 @@ public class DetailManager : MonoBehaviour
             if (filtered.Count == 0)
             {
                 emptyError.text = "No CatchUp Found";
-                contentBtnScroll.catchUpCategoryContent.Clear();
+                contentBtnScroll.catchUpCategoryContent = new List<LiveContentDataClass>();
             }
             else
             {
