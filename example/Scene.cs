@@ -58,8 +58,20 @@ namespace PurpleExample
             Get<GameObject>(Find<AnnouncementManager>(), "openAnnouncePanel").SetActive(false);
             Get<GameObject>(allLogin, "activateCodePanel").SetActive(false);
             detail.allCategoryPanel.SetActive(false);
+            ProfileManager profiles = Find<ProfileManager>();
+            Get<GameObject>(profiles, "enterPinPanel").SetActive(false);
+            Get<GameObject>(profiles, "setPinPanel").SetActive(false);
+            Get<ProfileButtonPrefab>(profiles, "profilePrefab").deleteButton.SetActive(false);
+
+            // The avatar list's first child is its "nothing found" note.
+            GameObject note = new GameObject("No images");
+            note.transform.SetParent(Get<ScrollRect>(profiles, "piCategoryContent").transform);
+            note.transform.SetSiblingIndex(0);
             foreach (MonoBehaviour player in new MonoBehaviour[] { detail.fsLiveTvPlayer, detail.fsMoviePlayer, detail.fsSeriesPlayer })
+            {
                 player.gameObject.SetActive(false);
+                Get<GameObject>(player, "trackGroup").SetActive(false);
+            }
 
             // Auto-hiding controls of the full-screen players.
             FSLiveTvPlayer live = detail.fsLiveTvPlayer;

@@ -328,7 +328,8 @@ public class DetailTests
     static List<Programme> Epg(App app, string action, string stream)
     {
         string url = $"{app.Server.BaseUrl}/player_api.php?username=demo&password=demo123&action={action}&stream_id={stream}";
-        string json = Task.Run(() => new HttpClient().GetStringAsync(url)).Result;
+        using var http = new HttpClient();
+        string json = Task.Run(() => http.GetStringAsync(url)).Result;
         return JsonDocument.Parse(json).RootElement.GetProperty("epg_listings").EnumerateArray().Select(e => new Programme(
             Encoding.UTF8.GetString(Convert.FromBase64String(e.GetProperty("title").GetString())), e.GetProperty("start_timestamp").GetInt64(),
             e.GetProperty("stop_timestamp").GetInt64(), e.GetProperty("has_archive").GetInt32() == 1, e.GetProperty("start").GetString())).ToList();
@@ -338,12 +339,7 @@ public class DetailTests
     {
         var app = new App();
         app.AddXtream();
-        app.Until(() => app.Screen == "playlistScreen");
-        app.Wait(0.3f); // the playlist button listens from its first frame on
         app.OpenAndLoad();
-        // The track pickers start hidden in the saved scene; the example's blank scene leaves them shown.
-        foreach (var player in new MonoBehaviour[] { DetailManager.Instance.fsLiveTvPlayer, DetailManager.Instance.fsMoviePlayer, DetailManager.Instance.fsSeriesPlayer })
-            Scene.Get<GameObject>(player, "trackGroup").SetActive(false);
         return app;
     }
 

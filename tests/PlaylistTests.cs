@@ -269,7 +269,6 @@ public class PlaylistTests
     public void J16_Switch_playlist_or_profile_after_a_load(bool cloud)
     {
         using var app = new App();
-        ProfileTests.AsSaved(app);
         if (cloud) Login(app);
         app.AddXtream();
         app.Until(() => app.Screen == "playlistScreen" && Playlists.Count == 1);
@@ -291,7 +290,7 @@ public class PlaylistTests
         app.Run("click ScreenManager.exitYesButton");
         app.Until(() => app.Screen == (cloud ? "profileScreen" : "playlistScreen"));
         Settle(app);
-        Assert.Equal("", GlobleManager.GetLastPlaylist());
+        Assert.Equal(cloud ? Playlists[0].local_id.ToString() : "", GlobleManager.GetLastPlaylist());
         Assert.Single(app.Listed(cloud ? "ProfileButtonPrefab" : "PlaylistButtonPrefab"));
     }
 

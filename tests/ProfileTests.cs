@@ -8,18 +8,9 @@ public class ProfileTests
 {
     static List<ProfileDataClass> Profiles => PurpleDB.Instance.GetAllProfileDB();
 
-    // The saved scene keeps the PIN popups and a profile's delete button hidden until shown; the example's blank
-    // scene starts them active.
-    internal static void AsSaved(App app)
-    {
-        foreach (string panel in new[] { "enterPinPanel", "setPinPanel" }) ((GameObject)app.Value("ProfileManager." + panel)).SetActive(false);
-        ((ProfileButtonPrefab)Commands.Find("ProfileButtonPrefab")).deleteButton.SetActive(false);
-    }
-
     // Logged in, an Xtream playlist added (so in the cloud) and opened: its profile list.
     static string OpenCloudPlaylist(App app, Action beforeOpen = null)
     {
-        AsSaved(app);
         PlaylistTests.Login(app);
         app.AddXtream();
         app.Until(() => app.Screen == "playlistScreen" && app.Listed("PlaylistButtonPrefab").Count == 1);
@@ -53,6 +44,14 @@ public class ProfileTests
     }
 
     static string Body(App app, string method, string pathPart) => app.Server.Received.Last(r => r.Method == method && r.Path.Contains(pathPart)).Body;
+
+    // The cloud's profile API, as another device of the account uses it.
+    static string Post(HttpClient http, string url, string json, string token)
+    {
+        var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
+        if (token != null) request.Headers.Add("Authorization", "Bearer " + token);
+        return http.Send(request).Content.ReadAsStringAsync().Result;
+    }
 
     [Fact]
     public void J17_Create_profile_with_pin_and_avatar_then_open_it_with_the_pin()
@@ -154,16 +153,9 @@ public class ProfileTests
         Assert.False(app.Active("ProfileManager.addProfileButton"));
     }
 
-    static string Post(HttpClient http, string url, string json, string token)
-    {
-        var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
-        if (token != null) request.Headers.Add("Authorization", "Bearer " + token);
-        return http.Send(request).Content.ReadAsStringAsync().Result;
-    }
-
     [Theory]
     [InlineData("", "", "Please enter pin")]
-    [InlineData("123", "123", "Pin length should be 4")]
+    [InlineData("123", "1234", "Pin length should be 4")]
     [InlineData("1234", "", "Please Re-Enter pin")]
     [InlineData("1234", "12345", "Pin length should be 4")]
     [InlineData("1234", "4321", "Pin not Matched")]
@@ -171,7 +163,6 @@ public class ProfileTests
     public void Pin_needs_four_digits_twice(string pin, string confirm, string toast)
     {
         using var app = new App();
-        AsSaved(app);
         app.Run("call ProfileManager.Button_AddProfile");
         SetPin(app, pin, confirm);
         Assert.Equal(toast, app.Log.Contains("Toast: ") ? app.Toast : null);

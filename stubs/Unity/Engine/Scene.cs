@@ -362,6 +362,7 @@ namespace UnityEngine
             {
                 CopyFields(source.components[i], clone.components[i], source, clone, false);
                 Fill(clone.components[i]);
+                MatchActive(source.components[i], clone.components[i]);
             }
             foreach (Component c in clone.components.ToArray())
             {
@@ -407,6 +408,23 @@ namespace UnityEngine
                     else if (field.FieldType.IsValueType || value is string || field.GetValue(to) == null)
                     {
                         field.SetValue(to, value);
+                    }
+                }
+            }
+        }
+
+        // The clone's own fresh parts start shown or hidden as the original's parts are.
+        private static void MatchActive(Component from, Component to)
+        {
+            for (Type t = from.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(InstanceMembers))
+                {
+                    GameObject a = field.GetValue(from) as GameObject ?? (field.GetValue(from) as Component)?.owner;
+                    GameObject b = field.GetValue(to) as GameObject ?? (field.GetValue(to) as Component)?.owner;
+                    if (IsSerialized(field) && a != null && b != null && a != b && b.blank)
+                    {
+                        b.SetActive(a.activeSelf);
                     }
                 }
             }
