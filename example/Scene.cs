@@ -50,7 +50,8 @@ namespace PurpleExample
             }
 
             // Overlays, popups and the full-screen players start hidden in the scene.
-            foreach (string name in new[] { "announcementScreen", "loader", "toastObject", "exitPopup", "loadDataPopup" })
+            foreach (string name in new[] { "dataFetchScreen", "deshBoardScreen", "detailScreen", "profileScreen", "playlistScreen", "allLoginsScreen",
+                "purpleLogInScreen", "settingScreen", "announcementScreen", "loader", "toastObject", "exitPopup", "loadDataPopup" })
                 Get<GameObject>(screen, name).SetActive(false);
             Get<GameObject>(Find<DataFetchManager>(), "skipPopup").SetActive(false);
             Get<GameObject>(Find<PurpleLoginManager>(), "registerCompletePopup").SetActive(false);

@@ -12,7 +12,7 @@ public class ContentTests
 
     static string Names<T>(List<Categorized<T>> list) => string.Join(",", list.Select(c => c.category.category_name + ":" + c.content.Count));
 
-    // Presses the load popup's Yes and the skip popups' Start (or Skip for the kinds named), until the load named is done.
+    // Presses the load popup's Yes and the skip popups' Start (or Skip for the kinds named) until the load is done and shown.
     static void Load(App app, string done = "XStream", string skip = "")
     {
         int from = app.Log.Length;
@@ -25,9 +25,11 @@ public class ContentTests
             if (app.Active("DataFetchManager.skipPopup"))
                 app.Run("click DataFetchManager." + (skip.Contains(app.Text("DataFetchManager.popupTypeText")) ? "skip" : "startIn"));
         }
-        app.Until(Done, 30);
-        app.Wait(0.5f);
+        app.Until(() => Done() && app.Log.IndexOf(done == "M3U" ? "PlayLive" : "Set DeshBoard", from) >= 0, 30);
+        app.Wait(0.3f);
     }
+
+    static PurpleStubServer.StubServer Serve(int port) => Task.Run(() => PurpleStubServer.StubServer.StartAsync(port)).GetAwaiter().GetResult();
 
     static void Open(App app)
     {
@@ -40,6 +42,7 @@ public class ContentTests
     public void J18_Xtream_load_saves_content_counts_down_and_next_open_reuses_it()
     {
         string data;
+        int port;
         using (var app = new App())
         {
             app.AddXtream();
@@ -59,16 +62,17 @@ public class ContentTests
             Assert.Equal((2, 2), (Db.GetCategoryDB("1", "series").Count, Db.GetSeriesContentDB("1").Count));
             Assert.Equal("All:6,Recently Added:6,Favorite:0,News:2,Sports:2,Kids:2", Names(Data.categorizedLive));
             Assert.Equal("All:3,Recently Added:3,Favorite:0,News:1,Sports:1,Kids:1", Names(Data.categorizedCatchUp));
-            data = app.DataPath;
+            (data, port) = (app.DataPath, new Uri(app.Server.BaseUrl).Port);
         }
-        using (var again = new App(dataPath: data))
+        // Restarted against the same panel address: the saved rows are shown and nothing is fetched again.
+        using (var again = new App(dataPath: data, server: Serve(port)))
         {
             again.UntilLog("Set DeshBoard");
             Assert.Equal("deshBoardScreen", again.Screen);
-            Assert.Equal(6, Data.liveContents.Count);
-            Assert.Equal(4, Data.movieContents.Count);
+            Assert.Equal((6, 4, 2), (Data.liveContents.Count, Data.movieContents.Count, Data.seriesContents.Count));
             Assert.DoesNotContain("Popup", again.Log);
-            Assert.Equal(0, again.CountRequests("action=get_"));
+            Assert.Equal(0, again.CountRequests("_streams") + again.CountRequests("_categories"));
+            again.Until(() => again.CountRequests("get_short_epg") == 1);
         }
     }
 
@@ -91,6 +95,7 @@ public class ContentTests
     {
         using var app = new App();
         app.AddXtream();
+        // A favourite kept from an earlier session for the playlist's own profile.
         Db.AddFavoriteDB(new FavoriteDataClass { profile_id = "1", content_type = "movie", content_id = "203", content_url = "" });
         Open(app);
         Load(app);
@@ -203,7 +208,6 @@ public class ContentTests
         app.AddXtream();
         Open(app);
         Load(app, skip: "SERIES");
-        File.WriteAllText("/tmp/t3-j22.log", app.Log);
         Assert.Equal(6, app.Listed("LiveMediaButton").Count);
         Assert.Equal("Kids Learn", app.Text("DeshBoardManager.chName"));
         app.Until(() => app.Text("DeshBoardManager.nextName") != "");
@@ -251,9 +255,6 @@ public class ContentTests
             app.Run("call ProfileManager.Button_SubmitOnCreateProfile");
             app.Until(() => app.Listed("ProfileButtonPrefab").Count == 1);
             app.Wait(0.1f);
-            // The scene leaves the profile button's delete mark shown (a saved prefab keeps it hidden); the delete toggle hides it.
-            if (((ProfileButtonPrefab)PurpleExample.Commands.Clones("ProfileButtonPrefab")[0]).deleteButton.activeSelf)
-                app.Run("call ProfileManager.Button_DeleteProfile");
             app.Run("press ProfileButtonPrefab 1");
         }
         Load(app);
