@@ -203,6 +203,27 @@ public class PlaylistTests
         Assert.Equal(newDns ? 0 : 1, Db.GetAllFavoritesDB().Count);
     }
 
+    [Fact]
+    public void Cloud_edit_with_a_new_M3U_url_drops_cached_content()
+    {
+        using var app = new App();
+        Login(app);
+        string url = app.Server.BaseUrl + "/get.php?username=demo&password=demo123&type=m3u_plus";
+        Fill(app, 2, "Tv", url);
+        app.Run("call AllLoginManager.Button_Submit");
+        app.Until(() => Playlists.Count == 1 && !string.IsNullOrEmpty(Playlists[0].id) && app.Screen == "playlistScreen");
+        Settle(app);
+        string id = Playlists[0].local_id.ToString();
+        Db.SaveLiveContentDB(id, new List<LiveContentDataClass> { new() { stream_id = "101", name = "Purple News", category_id = "1" } });
+
+        app.Run("call PlaylistManager.Button_Edit");
+        app.Run("press PlaylistButtonPrefab 1");
+        app.Run("type AllLoginManager.playlistURLInput " + url.Replace("127.0.0.1", "localhost"));
+        app.Run("call AllLoginManager.Button_Submit");
+        app.Until(() => Playlists[0].m3u_url.Contains("localhost") && app.Screen == "playlistScreen");
+        Assert.Empty(Db.GetLiveContentDB(id));
+    }
+
     [Theory]
     [InlineData(false)]
     [InlineData(true)]

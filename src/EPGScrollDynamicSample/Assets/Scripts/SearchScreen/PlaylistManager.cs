@@ -262,7 +262,7 @@ public class PlaylistManager : MonoBehaviour
                                     && (allLoginManager.playlistForEdit?.dns != playlistData.dns
                                     || allLoginManager.playlistForEdit?.username != playlistData.username
                                     || allLoginManager.playlistForEdit?.password != playlistData.password))
-                                    || (playlistData.type == "3"
+                                    || (playlistData.type == "2"
                                     && allLoginManager.playlistForEdit?.m3u_url != playlistData.m3u_url)))
                                 {
                                     purpleDB.DeleteCategoryDB(playlistData.local_id.ToString(), "live");
