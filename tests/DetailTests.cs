@@ -211,6 +211,7 @@ public class DetailTests
         Scene.Get<Button>(channels[2], "contentButton").onClick.Invoke();
         Assert.EndsWith("/103.m3u8", player.Url);
         Assert.Equal("Sports Arena", app.Text("FSLiveTvPlayer.chNameText"));
+        app.Until(() => app.Text("FSLiveTvPlayer.proNameText") != ""); // its EPG answered before the next switch
         app.Run("call FSLiveTvPlayer.ChangeCategoryOnFS true");
         Assert.Equal("Recently Added", app.Text("FSLiveTvPlayer.allCategoryButtonText"));
         Assert.EndsWith("/106.m3u8", player.Url);
