@@ -73,6 +73,31 @@ public sealed class App : IDisposable
         Run("call AllLoginManager.Button_Submit");
     }
 
+    // J5: the account login through the login screen's inputs.
+    public void Login()
+    {
+        if (Screen == "playlistScreen") Run("call PlaylistManager.Button_AddPlaylist");
+        if (Screen == "allLoginsScreen") Run("call AllLoginManager.Button_PurpleLoginOption");
+        Run("type PurpleLoginManager.email ada@purple.test");
+        Run("type PurpleLoginManager.password secret123");
+        Run("call PurpleLoginManager.Button_Submit");
+        Until(() => GlobleManager.HasPurpleLogin() && Screen == "playlistScreen");
+        Wait(0.2f);
+        Until(() => !Active("ScreenManager.loader"));
+    }
+
+    // J17: a new profile on the open cloud playlist's profile screen, then opened.
+    public void OpenNewProfile(string name)
+    {
+        Until(() => Screen == "profileScreen");
+        Run("call ProfileManager.Button_AddProfile");
+        Run("type ProfileManager.nameInput " + name);
+        Run("call ProfileManager.Button_SubmitOnCreateProfile");
+        Until(() => Listed("ProfileButtonPrefab").Count == 1);
+        Wait(0.1f);
+        Run("press ProfileButtonPrefab 1 pButton");
+    }
+
     // J18: open the first playlist and load everything, pressing the popups' buttons as a user would.
     public void OpenAndLoad()
     {

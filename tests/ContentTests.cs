@@ -238,25 +238,10 @@ public class ContentTests
     public void J29_Favourite_is_saved_locally_or_in_the_cloud_profile_and_the_Favorite_category_follows(bool cloud)
     {
         using var app = new App();
-        if (cloud)
-        {
-            app.Run("type PurpleLoginManager.email ada@purple.test");
-            app.Run("type PurpleLoginManager.password secret123");
-            app.Run("call PurpleLoginManager.Button_Submit");
-            app.Until(() => app.Active("ScreenManager.playlistScreen"));
-        }
+        if (cloud) app.Login();
         app.AddXtream();
         Open(app);
-        if (cloud)
-        {
-            app.Until(() => app.Screen == "profileScreen");
-            app.Run("call ProfileManager.Button_AddProfile");
-            app.Run("type ProfileManager.nameInput Ada");
-            app.Run("call ProfileManager.Button_SubmitOnCreateProfile");
-            app.Until(() => app.Listed("ProfileButtonPrefab").Count == 1);
-            app.Wait(0.1f);
-            app.Run("press ProfileButtonPrefab 1");
-        }
+        if (cloud) app.OpenNewProfile("Ada");
         Load(app);
         app.Run("call DeshBoardManager.Button_Movies");
         app.Run("call DeshBoardManager.Button_Movies");

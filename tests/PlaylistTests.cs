@@ -29,17 +29,6 @@ public class PlaylistTests
         app.Until(() => !app.Active("ScreenManager.loader"));
     }
 
-    // The account login through the login screen's inputs.
-    internal static void Login(App app)
-    {
-        if (app.Screen == "playlistScreen") app.Run("call PlaylistManager.Button_AddPlaylist");
-        if (app.Screen == "allLoginsScreen") app.Run("call AllLoginManager.Button_PurpleLoginOption");
-        app.Run("type PurpleLoginManager.email ada@purple.test");
-        app.Run("type PurpleLoginManager.password secret123");
-        app.Run("call PurpleLoginManager.Button_Submit");
-        app.Until(() => GlobleManager.HasPurpleLogin() && app.Screen == "playlistScreen");
-        Settle(app);
-    }
 
     // The account's playlists changed from another device: the backend's own API with the account's token.
     static string Cloud(App app, HttpMethod method, string path, Dictionary<string, string> form = null)
@@ -207,7 +196,7 @@ public class PlaylistTests
     public void Cloud_edit_with_a_new_M3U_url_drops_cached_content()
     {
         using var app = new App();
-        Login(app);
+        app.Login();
         string url = app.Server.BaseUrl + "/get.php?username=demo&password=demo123&type=m3u_plus";
         Fill(app, 2, "Tv", url);
         app.Run("call AllLoginManager.Button_Submit");
@@ -230,7 +219,7 @@ public class PlaylistTests
     public void J14_Delete_playlist_locally_or_in_the_cloud(bool cloud)
     {
         using var app = new App();
-        if (cloud) Login(app);
+        if (cloud) app.Login();
         app.AddXtream();
         app.Until(() => Playlists.Count == 1 && app.Screen == "playlistScreen");
         Settle(app);
@@ -253,7 +242,7 @@ public class PlaylistTests
         app.AddXtream();
         app.Until(() => app.Screen == "playlistScreen");
         string office = AddCloudPlaylist(app, "Office");
-        Login(app);
+        app.Login();
         Assert.Equal("1. Demo | " + app.Server.BaseUrl + " | Local\n2. Office | " + app.Server.BaseUrl + " | Cloud", app.Run("list PlaylistButtonPrefab"));
 
         app.Run("call PlaylistManager.Button_SendToCloud");
@@ -290,21 +279,12 @@ public class PlaylistTests
     public void J16_Switch_playlist_or_profile_after_a_load(bool cloud)
     {
         using var app = new App();
-        if (cloud) Login(app);
+        if (cloud) app.Login();
         app.AddXtream();
         app.Until(() => app.Screen == "playlistScreen" && Playlists.Count == 1);
         Settle(app);
         app.Run("press PlaylistButtonPrefab 1");
-        if (cloud)
-        {
-            app.Until(() => app.Screen == "profileScreen");
-            app.Run("call ProfileManager.Button_AddProfile");
-            app.Run("type ProfileManager.nameInput Ada");
-            app.Run("call ProfileManager.Button_SubmitOnCreateProfile");
-            app.Until(() => app.Listed("ProfileButtonPrefab").Count == 1);
-            app.Wait(0.1f);
-            app.Run("press ProfileButtonPrefab 1 pButton");
-        }
+        if (cloud) app.OpenNewProfile("Ada");
         Load(app);
         app.Run("call PlaylistManager.Button_SwitchPlaylist");
         Assert.Equal(cloud ? "SWITCH PROFILE" : "SWITCH PLAYLIST", app.Text("ScreenManager.exitTitleText"));
@@ -339,7 +319,7 @@ public class PlaylistTests
     {
         using var app = new App();
         for (int i = 1; i <= 5; i++) AddCloudPlaylist(app, "Cloud " + i);
-        Login(app);
+        app.Login();
         Assert.Equal(5, app.Listed("PlaylistButtonPrefab").Count);
         app.AddXtream();
         app.Until(() => Playlists.Count == 6 && app.Screen == "playlistScreen");

@@ -11,7 +11,7 @@ public class ProfileTests
     // Logged in, an Xtream playlist added (so in the cloud) and opened: its profile list.
     static string OpenCloudPlaylist(App app, Action beforeOpen = null)
     {
-        PlaylistTests.Login(app);
+        app.Login();
         app.AddXtream();
         app.Until(() => app.Screen == "playlistScreen" && app.Listed("PlaylistButtonPrefab").Count == 1);
         app.Wait(0.2f);

@@ -64,51 +64,35 @@ public static class GlobleManager
 
     #region Player Prefs
 
-    public static void SavePurpleLogin(PurpleLoginDataClass login)
-    {
-        PlayerPrefs.SetString(PurpleLoginKey, JsonUtility.ToJson(login));
-        PlayerPrefs.Save();
-    }
+    public static void SavePurpleLogin(PurpleLoginDataClass login) => Save(PurpleLoginKey, JsonUtility.ToJson(login));
 
     public static PurpleLoginDataClass GetPurplelogin() => JsonUtility.FromJson<PurpleLoginDataClass>(PlayerPrefs.GetString(PurpleLoginKey));
 
     public static bool HasPurpleLogin() => !string.IsNullOrEmpty(PlayerPrefs.GetString(PurpleLoginKey));
 
-    public static void DeletePurpleLogin()
-    {
-        PlayerPrefs.DeleteKey(PurpleLoginKey);
-        PlayerPrefs.Save();
-    }
+    public static void DeletePurpleLogin() => Save(PurpleLoginKey, null);
 
-    public static void SavePurplePassword(string password)
-    {
-        PlayerPrefs.SetString(PurplePasswordKey, password);
-        PlayerPrefs.Save();
-    }
+    public static void SavePurplePassword(string password) => Save(PurplePasswordKey, password);
 
     public static string GetPurplePassword() => PlayerPrefs.GetString(PurplePasswordKey);
 
-    public static void SaveLastPlaylist(string localId)
-    {
-        PlayerPrefs.SetString(LastPlaylistKey, localId);
-        PlayerPrefs.Save();
-    }
+    public static void SaveLastPlaylist(string localId) => Save(LastPlaylistKey, localId);
 
     public static string GetLastPlaylist() => PlayerPrefs.GetString(LastPlaylistKey);
 
-    public static void RemoveLastPlaylist()
-    {
-        PlayerPrefs.DeleteKey(LastPlaylistKey);
-        PlayerPrefs.Save();
-    }
+    public static void RemoveLastPlaylist() => Save(LastPlaylistKey, null);
 
-    public static void SaveLastProfile(string profileId)
-    {
-        PlayerPrefs.SetString(LastProfileKey, profileId);
-        PlayerPrefs.Save();
-    }
+    public static void SaveLastProfile(string profileId) => Save(LastProfileKey, profileId);
 
     public static string GetLastProfile() => PlayerPrefs.GetString(LastProfileKey);
+
+    // A null value removes the key.
+    private static void Save(string key, string value)
+    {
+        if (value == null) PlayerPrefs.DeleteKey(key);
+        else PlayerPrefs.SetString(key, value);
+        PlayerPrefs.Save();
+    }
 
     #endregion
 }
