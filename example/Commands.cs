@@ -87,12 +87,17 @@ namespace PurpleExample
             return string.Join("\n", clones.Select((c, i) => $"{i + 1}. {string.Join(" | ", Texts(c))}"));
         }
 
-        static IEnumerable<string> Texts(Component c) => AllFields(c.GetType())
-            .Where(f => typeof(TMP_Text).IsAssignableFrom(f.FieldType))
-            .Select(f => f.GetValue(c) as TMP_Text)
-            .DefaultIfEmpty(c.GetComponentInChildren<TMP_Text>())
-            .Where(t => t != null && t.gameObject.activeSelf && !string.IsNullOrEmpty(t.text))
-            .Select(t => t.text.Replace("\n", " "));
+        // The texts a component holds; one without text fields shows its child's label (a season button).
+        static IEnumerable<string> Texts(Component c)
+        {
+            List<TMP_Text> texts = AllFields(c.GetType())
+                .Where(f => typeof(TMP_Text).IsAssignableFrom(f.FieldType))
+                .Select(f => f.GetValue(c) as TMP_Text)
+                .ToList();
+            if (texts.Count == 0) texts.Add(c.GetComponentInChildren<TMP_Text>());
+            return texts.Where(t => t != null && t.gameObject.activeSelf && !string.IsNullOrEmpty(t.text))
+                .Select(t => t.text.Replace("\n", " "));
+        }
 
         static string Press(string rest)
         {
