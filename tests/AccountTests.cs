@@ -76,6 +76,7 @@ public class AccountTests
         Assert.True(app.Active("ScreenManager.announcementScreen"));
         app.Run("key Escape");
         Assert.False(app.Active("ScreenManager.announcementScreen"));
+        Assert.False(app.Active("ScreenManager.exitPopup"));
     }
 
     [Fact]
@@ -275,8 +276,6 @@ public class AccountTests
     public void J33_Tab_moves_through_login_fields_and_arrows_and_wheel_scroll_lists()
     {
         using var app = new App();
-        app.Run("call PurpleLoginManager.Button_Skip");
-        app.Run("call AllLoginManager.Button_PurpleLoginOption");
         app.Run("call PurpleLoginManager.email.Select");
         app.Run("key Tab");
         Assert.Equal(Go(app, "PurpleLoginManager.password"), Selected);

@@ -86,6 +86,13 @@ public class DetailTests
         Assert.Equal(new[] { "3 | Sports Arena", "4 | Motor Sport HD" }, Rows(app, "DetailContentBtn"));
         app.Run("type DetailManager.searchInput MOTOR");
         Assert.Equal(new[] { "4 | Motor Sport HD" }, Rows(app, "DetailContentBtn"));
+
+        app.Run("key Escape");
+        app.Run("click ScreenManager.exitYesButton");
+        app.Run("call DeshBoardManager.Button_Movies");
+        app.Run("call DeshBoardManager.Button_Movies");
+        Assert.Equal("All", app.Text("DetailManager.allCategoryButton"));
+        Assert.DoesNotContain("NullReferenceException", app.Log);
     }
 
     [Fact]

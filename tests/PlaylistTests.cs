@@ -63,11 +63,11 @@ public class PlaylistTests
     {
         using var app = new App();
         string url = app.Server.BaseUrl + "/get.php?username=demo&password=demo123&type=m3u_plus";
-        Fill(app, 2, "Tv", url);
+        Fill(app, 2, "Tv", url, dns: app.Server.BaseUrl + "/xmltv.php");
         app.Run("call AllLoginManager.Button_Submit");
         app.Until(() => app.Screen == "playlistScreen");
         PlaylistDataClass saved = Assert.Single(Playlists);
-        Assert.Equal(("Tv", "2", url), (saved.playlist_name, saved.type, saved.m3u_url));
+        Assert.Equal(("Tv", "2", url, app.Server.BaseUrl + "/xmltv.php"), (saved.playlist_name, saved.type, saved.m3u_url, saved.epg));
         Assert.Equal(1, app.CountRequests("GET /get.php"));
     }
 

@@ -122,6 +122,24 @@ public class ProfileTests
         Assert.Contains("avatar-cat", Body(app, "PUT", "/change_profile_image"));
         Assert.Contains("4321", Body(app, "PUT", "/change_pin"));
 
+        // A PIN typed for a profile that was not added stays out of the next rename; Escape on the list goes to the playlists.
+        app.Run("call ProfileManager.Button_AddProfile");
+        SetPin(app, "2468", "2468");
+        app.Run("key Escape");
+        app.Run("press ProfileButtonPrefab 1 eButton");
+        app.Run("type ProfileManager.enterPinInput 4321");
+        app.Run("call ProfileManager.Button_SubmitOnEnterPinPanel");
+        app.Run("type ProfileManager.nameInput Teens");
+        app.Run("call ProfileManager.Button_SubmitOnCreateProfile");
+        app.Until(() => Profiles[0].profile_name == "Teens");
+        ShowsProfiles(app, 1);
+        Assert.Equal(("4321", 1), (Profiles[0].pin, app.CountRequests("/change_pin")));
+        app.Run("key Escape");
+        Assert.Equal("playlistScreen", app.Screen);
+        Assert.False(app.Active("ScreenManager.exitPopup"));
+        app.Run("press PlaylistButtonPrefab 1");
+        ShowsProfiles(app, 1);
+
         app.Run("call ProfileManager.Button_DeleteProfile");
         app.Run("press ProfileButtonPrefab 1 pButton");
         app.Run("type ProfileManager.enterPinInput 4321");

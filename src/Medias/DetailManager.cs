@@ -291,8 +291,8 @@ public class DetailManager : MonoBehaviour
     
     public void SetContentBtnScroll(string catId)
     {
-        searchInput.text = "";
         openCategoryOnDetail = catId;
+        searchInput.text = "";
         
         if (isLive)
         {

@@ -38,7 +38,7 @@ public class AnnouncementManager : MonoBehaviour
     {
         screenManager = ScreenManager.Instance;
     }
-    void Update()
+    void LateUpdate()
     {
         CheckBackCall();
     }

@@ -91,12 +91,13 @@ public class ScreenManager : MonoBehaviour
 
     private void Update()
     {
-        if (Input.GetKeyDown(KeyCode.Escape))
+        // The announcements close themselves in their LateUpdate; a back step that lands on another manager's screen comes after it.
+        if (Input.GetKeyDown(KeyCode.Escape) && !announcementScreen.activeInHierarchy)
         {
             DeshBoardManager.Instance.CheckBackCall();
             DetailManager.Instance.CheckBackCall();
-            ProfileManager.Instance.CheckBackCall();
             PlaylistManager.Instance.CheckBackCall();
+            ProfileManager.Instance.CheckBackCall();
             AllLoginManager.Instance.CheckBackCall();
             PurpleLoginManager.Instance.CheckBackCall();
         }

@@ -749,7 +749,7 @@ public class ProfileManager : MonoBehaviour
         bool isImageChanged = oldProfile.profile_image != currentProfileImage;
         bool isNameChanged = oldProfile.profile_name != nameInput.text;
         string oldPin = oldProfile.pin == "0" ? string.Empty : oldProfile.pin;
-        bool isPinChanged = oldPin != pinInput.text.ToString();
+        bool isPinChanged = oldPin != securePin;
 
         if (!isImageChanged && !isNameChanged && !isPinChanged)
         {
@@ -809,7 +809,7 @@ public class ProfileManager : MonoBehaviour
     {
         string apiURL = screenManager.endPointData.endpoint.cloud + "/profiles/" + oldProfile.profile_id + "/change_pin";
         Debug.Log("ApiCall: " + apiURL);
-        string json = "{\"new_pin\":" + JsonConvert.ToString(pinInput.text) + "}";
+        string json = "{\"new_pin\":" + JsonConvert.ToString(securePin) + "}";
         return SendProfileApiRequest(apiURL, json);
     }
 
@@ -840,7 +840,7 @@ public class ProfileManager : MonoBehaviour
                     }
                     else if (response.Contains("PIN changed successfully"))
                     {
-                        purpleDB.UpdateProfileDB(oldProfile.local_id, pinInput.text, null, null);
+                        purpleDB.UpdateProfileDB(oldProfile.local_id, securePin, null, null);
                     }
 
                     tcs.SetResult(true);
@@ -865,7 +865,7 @@ public class ProfileManager : MonoBehaviour
             }
             else if (apiURL.Contains("change_pin"))
             {
-                purpleDB.UpdateProfileDB(oldProfile.local_id, pinInput.text, null, null);
+                purpleDB.UpdateProfileDB(oldProfile.local_id, securePin, null, null);
             }
 
             tcs.SetResult(true);

@@ -362,7 +362,7 @@ public class AllLoginManager : MonoBehaviour
             if (IsValidM3UContent(response))
             {
                 Debug.Log("M3UValidation_GetSuccess");
-                var playlist = new PlaylistDataClass { playlist_name = playlistNameInput.text, type = "2", m3u_url = playlistURLInput.text };
+                var playlist = new PlaylistDataClass { playlist_name = playlistNameInput.text, type = "2", m3u_url = playlistURLInput.text, epg = epgURLInput.text };
                 SavePlaylist(playlist, playlistForEdit);
             }
             else
