@@ -59,7 +59,7 @@ namespace PurpleExample
             Get<GameObject>(Find<AnnouncementManager>(), "openAnnouncePanel").SetActive(false);
             Get<GameObject>(allLogin, "activateCodePanel").SetActive(false);
             foreach (string name in new[] { "optionPanel", "loginPanel" })
-                Get<GameObject>(allLogin, name).transform.SetParent(Get<GameObject>(screen, "allLoginsScreen").transform);
+                Get<GameObject>(allLogin, name).transform.SetParent(screen.allLoginsScreen.transform);
             detail.allCategoryPanel.SetActive(false);
             ProfileManager profiles = Find<ProfileManager>();
             Get<GameObject>(profiles, "enterPinPanel").SetActive(false);
