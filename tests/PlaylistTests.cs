@@ -211,6 +211,15 @@ public class PlaylistTests
         app.Run("call AllLoginManager.Button_Submit");
         app.Until(() => Playlists[0].m3u_url.Contains("localhost") && app.Screen == "playlistScreen");
         Assert.Empty(Db.GetLiveContentDB(id));
+
+        // Only the URL changed on another device: the next sync takes it and drops the cached content.
+        Settle(app);
+        Db.SaveLiveContentDB(id, new List<LiveContentDataClass> { new() { stream_id = "101", name = "Purple News", category_id = "1" } });
+        Cloud(app, HttpMethod.Post, "add-playlists", new() { ["playlist_id"] = Playlists[0].id, ["m3u_url"] = url });
+        app.Run("call PlaylistManager.CreatePlaylistObj");
+        Settle(app);
+        Assert.Equal(url, Playlists[0].m3u_url);
+        Assert.Empty(Db.GetLiveContentDB(id));
     }
 
     [Theory]
@@ -357,6 +366,7 @@ public class PlaylistTests
         using var app = new App();
         Db.AddPlaylistDB(new PlaylistDataClass { playlist_name = "Demo", type = "1" }, true);
         Db.AddPlaylistDB(new PlaylistDataClass { playlist_name = "Demo", type = "1" }, true);
+        Assert.Single(Playlists);
         app.AddXtream();
         Assert.Equal("Playlist name should be unique", app.Toast);
         Assert.Equal(0, app.CountRequests("player_api.php"));

@@ -152,6 +152,28 @@ public class ProfileTests
     }
 
     [Fact]
+    public void J17_Failed_profile_delete_hides_the_loader_and_says_so()
+    {
+        using var app = new App();
+        OpenCloudPlaylist(app);
+        app.Run("call ProfileManager.Button_AddProfile");
+        app.Run("type ProfileManager.nameInput Kid");
+        app.Run("call ProfileManager.Button_SubmitOnCreateProfile");
+        ShowsProfiles(app, 1);
+        var login = GlobleManager.GetPurplelogin();
+        login.data.access_token = "expired";
+        GlobleManager.SavePurpleLogin(login);
+
+        app.Run("call ProfileManager.Button_DeleteProfile");
+        app.Run("press ProfileButtonPrefab 1 pButton");
+        app.Run("click ScreenManager.exitYesButton");
+        app.UntilLog("/cloud/profiles/delete");
+        app.Until(() => app.CountRequests("DELETE /cloud/profiles/delete") == 1 && !app.Active("ScreenManager.loader"));
+        Assert.Equal("Something went wrong, Please try after sometime", app.Toast);
+        Assert.Single(Profiles);
+    }
+
+    [Fact]
     public void J17_Local_profiles_go_to_the_cloud_and_the_list_stops_at_five()
     {
         using var app = new App();

@@ -258,6 +258,11 @@ public class PurpleLoginManager : MonoBehaviour
                 Debug.Log("Go for Media login");
                 MediaLogin();
             }
+            else
+            {
+                ShowLoader(false);
+                ShowToast("Login failed!");
+            }
         },
         error =>
         {
@@ -351,6 +356,11 @@ public class PurpleLoginManager : MonoBehaviour
             {
                 Debug.Log("User registered successfully");
                 MediaLogin();
+            }
+            else
+            {
+                ShowLoader(false);
+                ShowToast("Something went wrong, please try again.");
             }
         },
         error =>

@@ -196,6 +196,7 @@ public class ProfileManager : MonoBehaviour
             if (!tokenSuccess)
             {
                 Debug.LogError("Failed to retrieve access token.");
+                screenManager.IsLoaderActive(false);
                 ShowToast("Something went wrong, Please try after sometime");
                 return;
             }
@@ -228,6 +229,8 @@ public class ProfileManager : MonoBehaviour
             (error) =>
             {
                 Debug.LogError(error);
+                screenManager.IsLoaderActive(false);
+                ShowToast("Something went wrong, Please try after sometime");
             }, false);
     }
 
@@ -389,7 +392,7 @@ public class ProfileManager : MonoBehaviour
 
             openProfile = openLocalPlaylistProfile.Find(p => p.playlist_id == openPlaylist.local_id.ToString());
             dataFetchManager.DataFetch(openPlaylist, -1, true);
-            FavHisManager.Instance.favoriteFromDB = purpleDB.GetAllFavoritesDB().FindAll(f => f.profile_id == openProfile.playlist_id).ToList();
+            FavHisManager.Instance.favoriteFromDB = purpleDB.GetAllFavoritesDB().FindAll(f => f.profile_id == openPlaylist.local_id.ToString()).ToList();
         }
     }
 
@@ -779,6 +782,7 @@ public class ProfileManager : MonoBehaviour
         {
             Debug.LogError($"Error while saving profile changes: {ex}");
             screenManager.IsLoaderActive(false);
+            ShowToast("Something went wrong, Please try after sometime");
         }
         finally
         {
@@ -995,7 +999,9 @@ public class ProfileManager : MonoBehaviour
                     foundItem.pSprite = sprite;
                     foundSprite = sprite;
                 }
+                callback?.Invoke(sprite);
             });
+            return;
         }
         else
         {

@@ -42,7 +42,7 @@ public partial class PurpleDB : MonoBehaviour
             return;
         }
 
-        if (ExistsPlaylistCountDB(playlist.playlist_name) > 1)
+        if (ExistsPlaylistCountDB(playlist.playlist_name) > 0)
         {
             Debug.LogError($"Playlist with name '{playlist.playlist_name}' already exists! Cannot insert duplicate.");
             return;

@@ -572,7 +572,7 @@ public class PlaylistManager : MonoBehaviour
                     PlaylistDataClass plExists = purpleDB.GetAllPlaylistsDB().Find(p => p.id == clPl.id);
                     if (plExists != null)
                     {
-                        if (clPl.playlist_name != plExists.playlist_name || clPl.dns != plExists.dns || clPl.username != plExists.username || clPl.password != plExists.password)
+                        if (clPl.playlist_name != plExists.playlist_name || clPl.dns != plExists.dns || clPl.username != plExists.username || clPl.password != plExists.password || clPl.m3u_url != plExists.m3u_url)
                         {
                             if (clPl.type == "4")
                             {

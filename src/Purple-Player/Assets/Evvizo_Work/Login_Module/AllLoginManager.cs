@@ -221,7 +221,7 @@ public class AllLoginManager : MonoBehaviour
     }
 
     private bool AllFieldsFilled(params TMP_InputField[] fields) => fields.All(f => !string.IsNullOrWhiteSpace(f.text));
-    private int ExistsPlaylistCount(string name) => purpleDB.ExistsPlaylistCountDB(name);
+    private int ExistsPlaylistCount(string name) => purpleDB.ExistsPlaylistCountDB(name) - (isPlaylistEdit && playlistForEdit?.playlist_name == name ? 1 : 0);
     private void SavePlaylist(PlaylistDataClass pdc, PlaylistDataClass edit)
     {
         if (isPlaylistEdit)
@@ -278,7 +278,7 @@ public class AllLoginManager : MonoBehaviour
     {
         if (!AllFieldsFilled(playlistNameInput, playlistURLInput, passwordInput, epgURLInput))
         { ShowToast("Please fill all details!"); return; }
-        if (ExistsPlaylistCount(playlistNameInput.text) > 1) { ShowToast("Playlist name should be unique"); return; }
+        if (ExistsPlaylistCount(playlistNameInput.text) > 0) { ShowToast("Playlist name should be unique"); return; }
         screenManager.IsLoaderActive(true);
 
         ValidateXstream(success =>
@@ -351,7 +351,7 @@ public class AllLoginManager : MonoBehaviour
     private void ProcessM3U()
     {
         if (!AllFieldsFilled(playlistNameInput, playlistURLInput)) { ShowToast("Please fill all details!"); return; }
-        if (ExistsPlaylistCount(playlistNameInput.text) > 1) { ShowToast("Playlist name should be unique"); return; }
+        if (ExistsPlaylistCount(playlistNameInput.text) > 0) { ShowToast("Playlist name should be unique"); return; }
         screenManager.IsLoaderActive(true);
 
         string apiCall = playlistURLInput.text ?? "";
@@ -392,7 +392,7 @@ public class AllLoginManager : MonoBehaviour
     {
         if (!AllFieldsFilled(playlistNameInput, playlistURLInput, passwordInput, epgURLInput))
         { ShowToast("Please fill all details!"); return; }
-        if (ExistsPlaylistCount(playlistNameInput.text) > 1) { ShowToast("Playlist name should be unique"); return; }
+        if (ExistsPlaylistCount(playlistNameInput.text) > 0) { ShowToast("Playlist name should be unique"); return; }
         screenManager.IsLoaderActive(true);
 
         WWWForm wwwForm = new WWWForm();
@@ -405,9 +405,14 @@ public class AllLoginManager : MonoBehaviour
         {
             Debug.Log("OneStreamValidation_PostSuccess");
             screenManager.IsLoaderActive(false);
-            JObject json = JObject.Parse(response);
-            string authToken = json["auth_token"].ToString();
-            string exp = json["exp"].ToString();
+            JObject json; string authToken, exp;
+            try
+            {
+                json = JObject.Parse(response);
+                authToken = json["auth_token"].ToString();
+                exp = json["exp"].ToString();
+            }
+            catch (Exception e) { Debug.Log("OneStreamValidation_Error: " + e); ShowToast("Something went wrong please try again later!"); return; }
             var playlist = new PlaylistDataClass
             {
                 playlist_name = playlistNameInput.text,
@@ -879,7 +884,9 @@ public class AllLoginManager : MonoBehaviour
         string GetLocalIPAddress()
         {
             string ipAddress = "";
-            IPAddress[] addresses = Dns.GetHostEntry(Dns.GetHostName()).AddressList;
+            IPAddress[] addresses;
+            try { addresses = Dns.GetHostEntry(Dns.GetHostName()).AddressList; }
+            catch (SocketException) { addresses = new IPAddress[0]; }
             foreach (var ip in addresses)
             {
                 if (ip.AddressFamily == AddressFamily.InterNetwork)
