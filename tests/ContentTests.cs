@@ -90,6 +90,22 @@ public class ContentTests
         Assert.Equal("", GlobleManager.GetLastPlaylist());
     }
 
+    // A playlist saved before the panel's password changed: the panel answers each list with its auth=0 object.
+    [Fact]
+    public void J18_Xtream_reply_that_is_not_a_list_ends_the_load_on_the_dashboard()
+    {
+        var server = Serve(0);
+        using var app = new App(server: server, beforeStart: () => Db.AddPlaylistDB(
+            new PlaylistDataClass { playlist_name = "Demo", type = "1", dns = server.BaseUrl, username = "demo", password = "old" }, true));
+        Open(app);
+        app.Until(() => app.Active("ScreenManager.loadDataPopup"));
+        app.Run("click ScreenManager.loadDataYesButton");
+        app.UntilLog("All XStream Data Get completed");
+        app.UntilLog("Set DeshBoard");
+        Assert.Equal("deshBoardScreen", app.Screen);
+        Assert.Equal(1, app.CountRequests("action=get_live_categories"));
+    }
+
     [Fact]
     public void Categorizing_puts_All_Recently_Added_newest_first_and_saved_Favorites_before_the_categories()
     {

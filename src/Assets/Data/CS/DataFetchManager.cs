@@ -1020,8 +1020,15 @@ public class DataFetchManager : MonoBehaviour
             null, null, null,
             onSuccess: response =>
             {
-                T parsed = JsonConvert.DeserializeObject<T>(response);
-                tcs.SetResult(parsed);
+                try
+                {
+                    T parsed = JsonConvert.DeserializeObject<T>(response);
+                    tcs.SetResult(parsed);
+                }
+                catch (Exception ex)
+                {
+                    tcs.SetException(ex);
+                }
             },
             onError: error =>
             {
