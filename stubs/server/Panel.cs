@@ -81,6 +81,9 @@ public partial class StubServer
         app.MapGet("/play/b2c/v1/epg/{id}/short", (HttpRequest req, string id) => TokenError(req) ?? ShortEpg(id, req.Query["limit"]));
         app.MapGet("/play/b2c/v1/epg/{id}", (HttpRequest req, string id) => TokenError(req) ?? EpgTable(id));
 
+        // A web site at a mistyped panel address: every path answers with its page.
+        app.MapMethods("/site/{*path}", new[] { "GET", "POST" }, () => Results.Text("<html><body>Welcome</body></html>", "text/html"));
+
         app.MapGet("/get.php", (HttpRequest req) =>
         {
             string user = req.Query["username"], pass = req.Query["password"], b = Base(req);

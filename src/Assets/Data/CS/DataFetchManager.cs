@@ -1116,8 +1116,15 @@ public class DataFetchManager : MonoBehaviour
         GlobleManager.SendApiRequest(url, GlobleManager.RequestType.POST, null, null, form,
             response =>
             {
-                string authToken = JObject.Parse(response)["auth_token"].ToString();
-                tcs.TrySetResult((true, authToken));
+                try
+                {
+                    string authToken = JObject.Parse(response)["auth_token"].ToString();
+                    tcs.TrySetResult((true, authToken));
+                }
+                catch (Exception)
+                {
+                    tcs.TrySetResult((false, ""));
+                }
             },
             error =>
             {
