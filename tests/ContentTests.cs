@@ -162,6 +162,27 @@ public class ContentTests
         Assert.Equal(0, app.CountRequests("action=get_live_streams"));
     }
 
+    // A OneStream playlist saved without its token, whose panel refuses the login or is a web page at that address:
+    // the load stops with a message before asking for any content.
+    [Theory]
+    [InlineData("", "old")]
+    [InlineData("/site", "demo123")]
+    public void J19_OneStream_load_stops_when_the_login_gives_no_token(string path, string password)
+    {
+        var server = Serve(0);
+        using var app = new App(server: server, beforeStart: () => Db.AddPlaylistDB(
+            new PlaylistDataClass { playlist_name = "One", type = "4", dns = server.BaseUrl + path, username = "demo", password = password, auth_token = "" }, true));
+        Open(app);
+        app.UntilLog("Toast: Something went wrong, Please try after sometime!");
+        app.Wait(1.5f);
+        if (app.Active("ScreenManager.loadDataPopup")) app.Run("click ScreenManager.loadDataYesButton");
+        app.Wait(1.5f);
+        Assert.Equal(1, app.CountRequests("/play/b2c/v1/auth"));
+        Assert.Equal(0, app.CountRequests("/play/b2c/v1/categories") + app.CountRequests("/play/b2c/v1/content"));
+        Assert.False(app.Active("ScreenManager.loader"));
+        Assert.Equal("playlistScreen", app.Screen);
+    }
+
     [Fact]
     public void J20_M3U_load_turns_groups_into_categories_and_opens_the_live_detail()
     {

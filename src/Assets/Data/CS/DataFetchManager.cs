@@ -390,6 +390,8 @@ public class DataFetchManager : MonoBehaviour
             {
                 Debug.LogError("Failed to get auth token.");
                 screenManager.ShowToast("Something went wrong, Please try after sometime!", 3f);
+                screenManager.IsLoaderActive(false);
+                return;
             }
         }
 
