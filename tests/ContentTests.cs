@@ -202,6 +202,22 @@ public class ContentTests
         Assert.Equal(app.Server.BaseUrl + "/live/demo/demo123/101.m3u8", ((VLCPlayerExample)app.Value("DetailManager.livePlayer")).Url);
     }
 
+    // An M3U playlist saved before its password changed: the download fails and the user is back at the playlists.
+    [Fact]
+    public void J20_M3U_load_that_gets_no_channels_goes_back_to_the_playlists()
+    {
+        var server = Serve(0);
+        using var app = new App(server: server, beforeStart: () => Db.AddPlaylistDB(
+            new PlaylistDataClass { playlist_name = "Tv", type = "2", m3u_url = server.BaseUrl + "/get.php?username=demo&password=old&type=m3u_plus" }, true));
+        Open(app);
+        app.Until(() => app.Active("ScreenManager.loadDataPopup"));
+        app.Run("click ScreenManager.loadDataYesButton");
+        app.UntilLog("All M3U Data Get completed");
+        app.Until(() => app.Screen == "playlistScreen" && !app.Active("ScreenManager.loader"));
+        Assert.Equal(1, app.CountRequests("/get.php"));
+        Assert.Single(app.Listed("PlaylistButtonPrefab"));
+    }
+
     static void CodeLogin(App app, string code)
     {
         app.Run("call PurpleLoginManager.Button_Skip");

@@ -700,10 +700,18 @@ public class DataFetchManager : MonoBehaviour
                 });
 
                 await System.Threading.Tasks.Task.Delay(50);
-                screenManager.IsLoaderActive(true);
-                deshBoardManager.Pause_Play_BackPlayer(0);
-                detailManager.OnLiveMediaButtonClick(categorizedLive[0].content[0]);
-                detailManager.SetContentBtnScroll("-1");
+                if (liveContents.Count > 0)
+                {
+                    screenManager.IsLoaderActive(true);
+                    deshBoardManager.Pause_Play_BackPlayer(0);
+                    detailManager.OnLiveMediaButtonClick(categorizedLive[0].content[0]);
+                    detailManager.SetContentBtnScroll("-1");
+                }
+                else
+                {
+                    screenManager.IsLoaderActive(false);
+                    screenManager.SetActiveScreen(screenManager.playlistScreen);
+                }
             }
         }
     }
