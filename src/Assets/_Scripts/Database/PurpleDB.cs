@@ -495,6 +495,8 @@ public partial class PurpleDB : MonoBehaviour
         catch (Exception e)
         {
             Debug.LogError($"SaveLiveContent failed in DB: {e.Message}");
+            DeleteCategoryDB(playlistID, "live");
+            DeleteLiveContentDB(playlistID);
         }
     }
 
@@ -599,6 +601,8 @@ public partial class PurpleDB : MonoBehaviour
         catch (Exception e)
         {
             Debug.LogError($"SaveMovieContent failed in DB: {e.Message}");
+            DeleteCategoryDB(playlistID, "movie");
+            DeleteMovieContentDB(playlistID);
         }
     }
 
@@ -705,6 +709,8 @@ public partial class PurpleDB : MonoBehaviour
         catch (Exception e)
         {
             Debug.LogError($"SaveSeriesContent failed in DB: {e.Message}");
+            DeleteCategoryDB(playlistID, "series");
+            DeleteSeriesContentDB(playlistID);
         }
     }
 
