@@ -129,7 +129,7 @@ public class ContentTests
         app.AddXtream();
         Open(app);
         Load(app);
-        PlayerPrefs.SetString("LastUpdateDate", DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"));
+        PlayerPrefs.SetString("LastUpdateDate1", DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"));
         SettingManager.AutoUpdateMovie = 0;
         SettingManager.AutoUpdateSeries = 0;
         app.Run("call PlaylistManager.Button_SwitchPlaylist");
@@ -139,7 +139,7 @@ public class ContentTests
         Assert.Equal("deshBoardScreen", app.Screen);
         Assert.Equal((2, 1, 1), (app.CountRequests("get_live_streams"), app.CountRequests("get_vod_streams"), app.CountRequests("get_series_categories")));
         Assert.Equal(6, Db.GetLiveContentDB("1").Count);
-        Assert.Equal(DateTime.UtcNow.ToString("yyyy-MM-dd"), PlayerPrefs.GetString("LastUpdateDate"));
+        Assert.Equal(DateTime.UtcNow.ToString("yyyy-MM-dd"), PlayerPrefs.GetString("LastUpdateDate1"));
     }
 
     [Fact]

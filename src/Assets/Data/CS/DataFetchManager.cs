@@ -918,7 +918,7 @@ public class DataFetchManager : MonoBehaviour
 
     private void CheckForDailyUpdate(string playlistId)
     {
-        string lastUpdateDate = PlayerPrefs.GetString(LastUpdateKey, "");
+        string lastUpdateDate = PlayerPrefs.GetString(LastUpdateKey + playlistId, "");
         string today = DateTime.UtcNow.ToString("yyyy-MM-dd");
 
         if (lastUpdateDate != today)
@@ -939,7 +939,7 @@ public class DataFetchManager : MonoBehaviour
                 ClearDatabase(playlistId, 3);
             }
 
-            PlayerPrefs.SetString(LastUpdateKey, today);
+            PlayerPrefs.SetString(LastUpdateKey + playlistId, today);
             PlayerPrefs.Save();
         }
         else
