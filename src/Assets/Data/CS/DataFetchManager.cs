@@ -202,8 +202,8 @@ public class DataFetchManager : MonoBehaviour
             ResetLoaders();
             await Task.Delay(100);
 
-            ClearDatabase(playlistId, dataClear);
-            CheckForDailyUpdate(playlistId);
+            await ClearDatabase(playlistId, dataClear);
+            await CheckForDailyUpdate(playlistId);
 
 
             liveCategories = purpleDB.GetCategoryDB(playlistId, "live");
@@ -404,8 +404,8 @@ public class DataFetchManager : MonoBehaviour
             ResetLoaders();
             await Task.Delay(100);
 
-            ClearDatabase(playlistId, dataClear);
-            CheckForDailyUpdate(playlistId);
+            await ClearDatabase(playlistId, dataClear);
+            await CheckForDailyUpdate(playlistId);
 
 
             liveCategories = purpleDB.GetCategoryDB(playlistId, "live");
@@ -602,8 +602,8 @@ public class DataFetchManager : MonoBehaviour
             ResetLoaders();
             await System.Threading.Tasks.Task.Delay(100);
 
-            ClearDatabase(playlistId, dataClear);
-            CheckForDailyUpdate(playlistId);
+            await ClearDatabase(playlistId, dataClear);
+            await CheckForDailyUpdate(playlistId);
 
 
             liveCategories = purpleDB.GetCategoryDB(playlistId, "live");
@@ -882,7 +882,7 @@ public class DataFetchManager : MonoBehaviour
         m3uLoaderUI.Reset();
     }
 
-    private async void ClearDatabase(string playlistId, int num)
+    private async Task ClearDatabase(string playlistId, int num)
     {
         switch (num)
         {
@@ -916,7 +916,7 @@ public class DataFetchManager : MonoBehaviour
         }
     }
 
-    private void CheckForDailyUpdate(string playlistId)
+    private async Task CheckForDailyUpdate(string playlistId)
     {
         string lastUpdateDate = PlayerPrefs.GetString(LastUpdateKey + playlistId, "");
         string today = DateTime.UtcNow.ToString("yyyy-MM-dd");
@@ -926,17 +926,17 @@ public class DataFetchManager : MonoBehaviour
             Debug.Log("New Day Arrived");
             if (SettingManager.AutoUpdateChannel == 1)
             {
-                ClearDatabase(playlistId, 1);
+                await ClearDatabase(playlistId, 1);
             }
 
             if (SettingManager.AutoUpdateMovie == 1)
             {
-                ClearDatabase(playlistId, 2);
+                await ClearDatabase(playlistId, 2);
             }
 
             if (SettingManager.AutoUpdateSeries == 1)
             {
-                ClearDatabase(playlistId, 3);
+                await ClearDatabase(playlistId, 3);
             }
 
             PlayerPrefs.SetString(LastUpdateKey + playlistId, today);
