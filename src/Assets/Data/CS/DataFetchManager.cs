@@ -770,8 +770,8 @@ public class DataFetchManager : MonoBehaviour
                     .Groups[1].Value;
                 string groupTitle = System.Text.RegularExpressions.Regex.Match(line, @"group-title=""([^""]+)""")
                     .Groups[1].Value;
-                string[] parts = line.Split(',');
-                string title = parts.Length > 1 ? parts[1].Trim() : "";
+                string title = System.Text.RegularExpressions.Regex.Match(line, @"^#EXTINF(?:[^"",]|""[^""]*"")*,(.*)$")
+                    .Groups[1].Value.Trim();
 
                 string url = (i + 1 < lines.Length && !lines[i + 1].Trim().StartsWith("#"))
                     ? lines[i + 1].Trim()
