@@ -333,6 +333,7 @@ public class DataFetchManager : MonoBehaviour
         catch (Exception ex)
         {
             Debug.LogError($"❌ Error while fetching Xstream data: {ex}");
+            screenManager.ShowToast("Something went wrong, Please try after sometime!", 3f);
         }
         finally
         {
@@ -549,6 +550,7 @@ public class DataFetchManager : MonoBehaviour
         catch (Exception ex)
         {
             Debug.LogError($"❌ Error while fetching Xstream data: {ex}");
+            screenManager.ShowToast("Something went wrong, Please try after sometime!", 3f);
         }
         finally
         {
@@ -660,6 +662,7 @@ public class DataFetchManager : MonoBehaviour
         catch (Exception ex)
         {
             Debug.LogError($"❌ Error while fetching Xstream data: {ex}");
+            screenManager.ShowToast("Something went wrong, Please try after sometime!", 3f);
         }
         finally
         {
