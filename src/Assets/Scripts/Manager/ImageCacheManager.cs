@@ -48,6 +48,7 @@ public class ImageCacheManager : MonoBehaviour
             else
             {
                 Debug.LogWarning("Image not loaded: " + url + " " + request.error);
+                Destroy(texture);
             }
             request.Dispose();
 
