@@ -244,6 +244,22 @@ public class ContentTests
         Assert.Equal(6, Data.liveContents.Count);
     }
 
+    // The backend is out of reach when a saved code playlist is opened: its error shows and the loader goes.
+    [Fact]
+    public void J21_Code_playlist_open_without_the_backend_hides_the_loader()
+    {
+        var server = Serve(0);
+        using var app = new App(server: server, beforeStart: () => Db.AddPlaylistDB(
+            new PlaylistDataClass { playlist_name = "Code", type = "5", reseller_code = "PURPLE", dns = server.BaseUrl, username = "demo", password = "demo123" }, true));
+        app.Until(() => app.Listed("PlaylistButtonPrefab").Count > 0);
+        Task.Run(() => server.StopAsync()).GetAwaiter().GetResult();
+        Open(app);
+        app.UntilLog("Toast: ");
+        app.Wait(0.5f);
+        Assert.False(app.Active("ScreenManager.loader"));
+        Assert.Equal("playlistScreen", app.Screen);
+    }
+
     [Fact]
     public void Unknown_login_code_is_refused_and_adds_nothing()
     {

@@ -179,6 +179,10 @@ public class DataFetchManager : MonoBehaviour
 
                     DataFetch_Xstream(dataClear, firstTime); //LogingWithCode
                 }
+                else
+                {
+                    screenManager.IsLoaderActive(false);
+                }
             });
         }
 
