@@ -90,6 +90,22 @@ public class ContentTests
         Assert.Equal("", GlobleManager.GetLastPlaylist());
     }
 
+    // A playlist saved before the panel's password changed: the panel answers each list with its auth=0 object.
+    [Fact]
+    public void J18_Xtream_reply_that_is_not_a_list_ends_the_load_on_the_dashboard()
+    {
+        var server = Serve(0);
+        using var app = new App(server: server, beforeStart: () => Db.AddPlaylistDB(
+            new PlaylistDataClass { playlist_name = "Demo", type = "1", dns = server.BaseUrl, username = "demo", password = "old" }, true));
+        Open(app);
+        app.Until(() => app.Active("ScreenManager.loadDataPopup"));
+        app.Run("click ScreenManager.loadDataYesButton");
+        app.UntilLog("All XStream Data Get completed");
+        app.UntilLog("Set DeshBoard");
+        Assert.Equal("deshBoardScreen", app.Screen);
+        Assert.Equal(1, app.CountRequests("action=get_live_categories"));
+    }
+
     [Fact]
     public void Categorizing_puts_All_Recently_Added_newest_first_and_saved_Favorites_before_the_categories()
     {
@@ -113,7 +129,7 @@ public class ContentTests
         app.AddXtream();
         Open(app);
         Load(app);
-        PlayerPrefs.SetString("LastUpdateDate", DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"));
+        PlayerPrefs.SetString("LastUpdateDate1", DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"));
         SettingManager.AutoUpdateMovie = 0;
         SettingManager.AutoUpdateSeries = 0;
         app.Run("call PlaylistManager.Button_SwitchPlaylist");
@@ -123,7 +139,7 @@ public class ContentTests
         Assert.Equal("deshBoardScreen", app.Screen);
         Assert.Equal((2, 1, 1), (app.CountRequests("get_live_streams"), app.CountRequests("get_vod_streams"), app.CountRequests("get_series_categories")));
         Assert.Equal(6, Db.GetLiveContentDB("1").Count);
-        Assert.Equal(DateTime.UtcNow.ToString("yyyy-MM-dd"), PlayerPrefs.GetString("LastUpdateDate"));
+        Assert.Equal(DateTime.UtcNow.ToString("yyyy-MM-dd"), PlayerPrefs.GetString("LastUpdateDate1"));
     }
 
     [Fact]
@@ -146,6 +162,27 @@ public class ContentTests
         Assert.Equal(0, app.CountRequests("action=get_live_streams"));
     }
 
+    // A OneStream playlist saved without its token, whose panel refuses the login or is a web page at that address:
+    // the load stops with a message before asking for any content.
+    [Theory]
+    [InlineData("", "old")]
+    [InlineData("/site", "demo123")]
+    public void J19_OneStream_load_stops_when_the_login_gives_no_token(string path, string password)
+    {
+        var server = Serve(0);
+        using var app = new App(server: server, beforeStart: () => Db.AddPlaylistDB(
+            new PlaylistDataClass { playlist_name = "One", type = "4", dns = server.BaseUrl + path, username = "demo", password = password, auth_token = "" }, true));
+        Open(app);
+        app.UntilLog("Toast: Something went wrong, Please try after sometime!");
+        app.Wait(1.5f);
+        if (app.Active("ScreenManager.loadDataPopup")) app.Run("click ScreenManager.loadDataYesButton");
+        app.Wait(1.5f);
+        Assert.Equal(1, app.CountRequests("/play/b2c/v1/auth"));
+        Assert.Equal(0, app.CountRequests("/play/b2c/v1/categories") + app.CountRequests("/play/b2c/v1/content"));
+        Assert.False(app.Active("ScreenManager.loader"));
+        Assert.Equal("playlistScreen", app.Screen);
+    }
+
     [Fact]
     public void J20_M3U_load_turns_groups_into_categories_and_opens_the_live_detail()
     {
@@ -163,6 +200,22 @@ public class ContentTests
         Assert.Equal("All:6,Recently Added:6,Favorite:0,News:2,Sports:2,Kids:2", Names(Data.categorizedLive));
         Assert.Equal("Purple News", app.Text("DetailManager.chName"));
         Assert.Equal(app.Server.BaseUrl + "/live/demo/demo123/101.m3u8", ((VLCPlayerExample)app.Value("DetailManager.livePlayer")).Url);
+    }
+
+    // An M3U playlist saved before its password changed: the download fails and the user is back at the playlists.
+    [Fact]
+    public void J20_M3U_load_that_gets_no_channels_goes_back_to_the_playlists()
+    {
+        var server = Serve(0);
+        using var app = new App(server: server, beforeStart: () => Db.AddPlaylistDB(
+            new PlaylistDataClass { playlist_name = "Tv", type = "2", m3u_url = server.BaseUrl + "/get.php?username=demo&password=old&type=m3u_plus" }, true));
+        Open(app);
+        app.Until(() => app.Active("ScreenManager.loadDataPopup"));
+        app.Run("click ScreenManager.loadDataYesButton");
+        app.UntilLog("All M3U Data Get completed");
+        app.Until(() => app.Screen == "playlistScreen" && !app.Active("ScreenManager.loader"));
+        Assert.Equal(1, app.CountRequests("/get.php"));
+        Assert.Single(app.Listed("PlaylistButtonPrefab"));
     }
 
     static void CodeLogin(App app, string code)
@@ -189,6 +242,22 @@ public class ContentTests
         Assert.Equal(("5", "PURPLE", app.Server.BaseUrl), (playlist.type, playlist.reseller_code, playlist.dns));
         Assert.Equal(2, app.CountRequests("/app/PURPLE"));
         Assert.Equal(6, Data.liveContents.Count);
+    }
+
+    // The backend is out of reach when a saved code playlist is opened: its error shows and the loader goes.
+    [Fact]
+    public void J21_Code_playlist_open_without_the_backend_hides_the_loader()
+    {
+        var server = Serve(0);
+        using var app = new App(server: server, beforeStart: () => Db.AddPlaylistDB(
+            new PlaylistDataClass { playlist_name = "Code", type = "5", reseller_code = "PURPLE", dns = server.BaseUrl, username = "demo", password = "demo123" }, true));
+        app.Until(() => app.Listed("PlaylistButtonPrefab").Count > 0);
+        Task.Run(() => server.StopAsync()).GetAwaiter().GetResult();
+        Open(app);
+        app.UntilLog("Toast: ");
+        app.Wait(0.5f);
+        Assert.False(app.Active("ScreenManager.loader"));
+        Assert.Equal("playlistScreen", app.Screen);
     }
 
     [Fact]

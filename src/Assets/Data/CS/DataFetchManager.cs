@@ -179,6 +179,10 @@ public class DataFetchManager : MonoBehaviour
 
                     DataFetch_Xstream(dataClear, firstTime); //LogingWithCode
                 }
+                else
+                {
+                    screenManager.IsLoaderActive(false);
+                }
             });
         }
 
@@ -202,8 +206,8 @@ public class DataFetchManager : MonoBehaviour
             ResetLoaders();
             await Task.Delay(100);
 
-            ClearDatabase(playlistId, dataClear);
-            CheckForDailyUpdate(playlistId);
+            await ClearDatabase(playlistId, dataClear);
+            await CheckForDailyUpdate(playlistId);
 
 
             liveCategories = purpleDB.GetCategoryDB(playlistId, "live");
@@ -333,6 +337,7 @@ public class DataFetchManager : MonoBehaviour
         catch (Exception ex)
         {
             Debug.LogError($"❌ Error while fetching Xstream data: {ex}");
+            screenManager.ShowToast("Something went wrong, Please try after sometime!", 3f);
         }
         finally
         {
@@ -390,6 +395,8 @@ public class DataFetchManager : MonoBehaviour
             {
                 Debug.LogError("Failed to get auth token.");
                 screenManager.ShowToast("Something went wrong, Please try after sometime!", 3f);
+                screenManager.IsLoaderActive(false);
+                return;
             }
         }
 
@@ -402,8 +409,8 @@ public class DataFetchManager : MonoBehaviour
             ResetLoaders();
             await Task.Delay(100);
 
-            ClearDatabase(playlistId, dataClear);
-            CheckForDailyUpdate(playlistId);
+            await ClearDatabase(playlistId, dataClear);
+            await CheckForDailyUpdate(playlistId);
 
 
             liveCategories = purpleDB.GetCategoryDB(playlistId, "live");
@@ -547,6 +554,7 @@ public class DataFetchManager : MonoBehaviour
         catch (Exception ex)
         {
             Debug.LogError($"❌ Error while fetching Xstream data: {ex}");
+            screenManager.ShowToast("Something went wrong, Please try after sometime!", 3f);
         }
         finally
         {
@@ -600,8 +608,8 @@ public class DataFetchManager : MonoBehaviour
             ResetLoaders();
             await System.Threading.Tasks.Task.Delay(100);
 
-            ClearDatabase(playlistId, dataClear);
-            CheckForDailyUpdate(playlistId);
+            await ClearDatabase(playlistId, dataClear);
+            await CheckForDailyUpdate(playlistId);
 
 
             liveCategories = purpleDB.GetCategoryDB(playlistId, "live");
@@ -658,6 +666,7 @@ public class DataFetchManager : MonoBehaviour
         catch (Exception ex)
         {
             Debug.LogError($"❌ Error while fetching Xstream data: {ex}");
+            screenManager.ShowToast("Something went wrong, Please try after sometime!", 3f);
         }
         finally
         {
@@ -698,10 +707,18 @@ public class DataFetchManager : MonoBehaviour
                 });
 
                 await System.Threading.Tasks.Task.Delay(50);
-                screenManager.IsLoaderActive(true);
-                deshBoardManager.Pause_Play_BackPlayer(0);
-                detailManager.OnLiveMediaButtonClick(categorizedLive[0].content[0]);
-                detailManager.SetContentBtnScroll("-1");
+                if (liveContents.Count > 0)
+                {
+                    screenManager.IsLoaderActive(true);
+                    deshBoardManager.Pause_Play_BackPlayer(0);
+                    detailManager.OnLiveMediaButtonClick(categorizedLive[0].content[0]);
+                    detailManager.SetContentBtnScroll("-1");
+                }
+                else
+                {
+                    screenManager.IsLoaderActive(false);
+                    screenManager.SetActiveScreen(screenManager.playlistScreen);
+                }
             }
         }
     }
@@ -760,8 +777,8 @@ public class DataFetchManager : MonoBehaviour
                     .Groups[1].Value;
                 string groupTitle = System.Text.RegularExpressions.Regex.Match(line, @"group-title=""([^""]+)""")
                     .Groups[1].Value;
-                string[] parts = line.Split(',');
-                string title = parts.Length > 1 ? parts[1].Trim() : "";
+                string title = System.Text.RegularExpressions.Regex.Match(line, @"^#EXTINF(?:[^"",]|""[^""]*"")*,(.*)$")
+                    .Groups[1].Value.Trim();
 
                 string url = (i + 1 < lines.Length && !lines[i + 1].Trim().StartsWith("#"))
                     ? lines[i + 1].Trim()
@@ -872,7 +889,7 @@ public class DataFetchManager : MonoBehaviour
         m3uLoaderUI.Reset();
     }
 
-    private async void ClearDatabase(string playlistId, int num)
+    private async Task ClearDatabase(string playlistId, int num)
     {
         switch (num)
         {
@@ -906,9 +923,9 @@ public class DataFetchManager : MonoBehaviour
         }
     }
 
-    private void CheckForDailyUpdate(string playlistId)
+    private async Task CheckForDailyUpdate(string playlistId)
     {
-        string lastUpdateDate = PlayerPrefs.GetString(LastUpdateKey, "");
+        string lastUpdateDate = PlayerPrefs.GetString(LastUpdateKey + playlistId, "");
         string today = DateTime.UtcNow.ToString("yyyy-MM-dd");
 
         if (lastUpdateDate != today)
@@ -916,20 +933,20 @@ public class DataFetchManager : MonoBehaviour
             Debug.Log("New Day Arrived");
             if (SettingManager.AutoUpdateChannel == 1)
             {
-                ClearDatabase(playlistId, 1);
+                await ClearDatabase(playlistId, 1);
             }
 
             if (SettingManager.AutoUpdateMovie == 1)
             {
-                ClearDatabase(playlistId, 2);
+                await ClearDatabase(playlistId, 2);
             }
 
             if (SettingManager.AutoUpdateSeries == 1)
             {
-                ClearDatabase(playlistId, 3);
+                await ClearDatabase(playlistId, 3);
             }
 
-            PlayerPrefs.SetString(LastUpdateKey, today);
+            PlayerPrefs.SetString(LastUpdateKey + playlistId, today);
             PlayerPrefs.Save();
         }
         else
@@ -1020,8 +1037,15 @@ public class DataFetchManager : MonoBehaviour
             null, null, null,
             onSuccess: response =>
             {
-                T parsed = JsonConvert.DeserializeObject<T>(response);
-                tcs.SetResult(parsed);
+                try
+                {
+                    T parsed = JsonConvert.DeserializeObject<T>(response);
+                    tcs.SetResult(parsed);
+                }
+                catch (Exception ex)
+                {
+                    tcs.SetException(ex);
+                }
             },
             onError: error =>
             {
@@ -1109,8 +1133,15 @@ public class DataFetchManager : MonoBehaviour
         GlobleManager.SendApiRequest(url, GlobleManager.RequestType.POST, null, null, form,
             response =>
             {
-                string authToken = JObject.Parse(response)["auth_token"].ToString();
-                tcs.TrySetResult((true, authToken));
+                try
+                {
+                    string authToken = JObject.Parse(response)["auth_token"].ToString();
+                    tcs.TrySetResult((true, authToken));
+                }
+                catch (Exception)
+                {
+                    tcs.TrySetResult((false, ""));
+                }
             },
             error =>
             {
