@@ -337,7 +337,6 @@ public class DataFetchManager : MonoBehaviour
         catch (Exception ex)
         {
             Debug.LogError($"❌ Error while fetching Xstream data: {ex}");
-            screenManager.ShowToast("Something went wrong, Please try after sometime!", 3f);
         }
         finally
         {
@@ -554,7 +553,6 @@ public class DataFetchManager : MonoBehaviour
         catch (Exception ex)
         {
             Debug.LogError($"❌ Error while fetching Xstream data: {ex}");
-            screenManager.ShowToast("Something went wrong, Please try after sometime!", 3f);
         }
         finally
         {
@@ -666,7 +664,6 @@ public class DataFetchManager : MonoBehaviour
         catch (Exception ex)
         {
             Debug.LogError($"❌ Error while fetching Xstream data: {ex}");
-            screenManager.ShowToast("Something went wrong, Please try after sometime!", 3f);
         }
         finally
         {
