@@ -232,6 +232,24 @@ public class ContentTests
         Assert.Equal("Office Orbit", app.Text("DetailManager.seriesName"));
     }
 
+    // A channel icon that answers late stays off the cell (and header) that the Catch Up tab gave to another channel.
+    [Fact]
+    public void J22_Late_channel_icon_is_not_shown_for_the_channel_the_catch_up_tab_put_in_its_place()
+    {
+        using var app = new App();
+        app.Server.SlowImages["channel-106.png"] = TimeSpan.FromSeconds(3);
+        app.AddXtream();
+        Open(app);
+        Load(app);
+        app.Run("call DeshBoardManager.Button_CatchUp");
+        app.UntilLog("Image cached: " + app.Server.BaseUrl + "/images/channel-106.png");
+        LiveContentDataClass kidsCartoon = Data.liveContents.Single(c => c.stream_id == "105");
+        Component first = PurpleExample.Commands.Clones("LiveMediaButton")[0];
+        Assert.Equal("5 | Kids Cartoon", app.Run("list LiveMediaButton").Split('\n')[0].Substring(3));
+        Assert.Same(kidsCartoon.iconsprite, PurpleExample.Scene.Get<Image>(first, "mediaButtonImage").sprite);
+        Assert.Same(kidsCartoon.iconsprite, ((Image)app.Value("DeshBoardManager.chImage")).sprite);
+    }
+
     [Theory]
     [InlineData(false)]
     [InlineData(true)]

@@ -172,6 +172,23 @@ public class DetailTests
         Assert.Equal("The team is back after the summer break.", app.Text("FSSeriesPlayer.episodePlot"));
     }
 
+    // An episode image that answers late stays with its episode when a season change gives its cell another one.
+    [Fact]
+    public void J26_Late_episode_image_stays_with_its_episode_after_a_season_change()
+    {
+        using var app = Loaded();
+        app.Server.SlowImages["episode-3010101.png"] = TimeSpan.FromSeconds(3);
+        app.Run("call DeshBoardManager.Button_Series");
+        app.Run("call DeshBoardManager.Button_Series");
+        app.Until(() => Rows(app, "EpisodeBtn").FirstOrDefault() == "S1 E1 First Shift");
+        SeasonButtons()[1].onClick.Invoke();
+        app.UntilLog("Image cached: " + app.Server.BaseUrl + "/images/episode-3010101.png");
+        var seasons = DetailManager.Instance.allSeasonsList;
+        Assert.Equal("S2 E1 Return to Orbit", Rows(app, "EpisodeBtn")[0]);
+        Assert.NotNull(seasons[0].episodes[0].epSprite);
+        Assert.Same(seasons[1].episodes[0].epSprite, Scene.Get<Image>(Commands.Clones("EpisodeBtn")[0], "episodeImage").sprite);
+    }
+
     [Fact]
     public void J27_Catch_up_groups_archived_programmes_by_date_and_plays_the_timeshift()
     {

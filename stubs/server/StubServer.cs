@@ -26,6 +26,9 @@ public partial class StubServer : IAsyncDisposable
 
     public string BaseUrl { get; private set; }
 
+    // Images (by name, e.g. "channel-106.png") answered only after this delay, as a slow download is.
+    public Dictionary<string, TimeSpan> SlowImages { get; } = new();
+
     // "METHOD /path?query" of every request received so far.
     public List<string> Requests
     {
@@ -62,7 +65,11 @@ public partial class StubServer : IAsyncDisposable
             }
             await next();
         });
-        app.MapGet("/images/{*name}", () => Results.Bytes(Png, "image/png"));
+        app.MapGet("/images/{*name}", async (string name) =>
+        {
+            await Task.Delay(SlowImages.GetValueOrDefault(name));
+            return Results.Bytes(Png, "image/png");
+        });
         MapPanel();
         MapBackend();
     }

@@ -359,6 +359,9 @@ public class DeshBoardManager : MonoBehaviour
             lastLId = liveContent.stream_id;
             // Reset current info while fetching new one
             nName = nPlot = nxName = nxPlot = "";
+            nowImage.SetActive(false);
+            nextImage.SetActive(false);
+            nowName.text = nextName.text = nowPlot.text = nextPlot.text = "";
 
             // Update image
             if (liveContent.iconsprite != null)
@@ -380,6 +383,7 @@ public class DeshBoardManager : MonoBehaviour
                     if (sprite != null)
                     {
                         contentList[index].iconsprite = sprite;
+                        if (chNum.text != content.num.ToString()) return; // the header shows another channel meanwhile
                         chImage.sprite = sprite;
                     }
                 });
@@ -512,6 +516,10 @@ public class DeshBoardManager : MonoBehaviour
                     string formattedDuration = $"{timeSpan.Hours:D2}h {timeSpan.Minutes:D2}m";
                     mType = $"{movieResult.info.releasedate} | {movieResult.info.genre} | {formattedDuration}";
                 }
+                else
+                {
+                    mType = $"{movieResult.info.releasedate} | {movieResult.info.genre}";
+                }
 
                 movieName.text = mTitle;
                 moviePlot.text = mPlot;
@@ -570,6 +578,9 @@ public class DeshBoardManager : MonoBehaviour
             lastCId = catchUpContent.stream_id;
             // Reset current info while fetching new one
             ncName = ncPlot = nxcName = nxcPlot = "";
+            nowImage.SetActive(false);
+            nextImage.SetActive(false);
+            nowName.text = nextName.text = nowPlot.text = nextPlot.text = "";
 
             // Update image
             if (catchUpContent.iconsprite != null)
@@ -591,6 +602,7 @@ public class DeshBoardManager : MonoBehaviour
                     if (sprite != null)
                     {
                         contentList[index].iconsprite = sprite;
+                        if (chNum.text != content.num.ToString()) return; // the header shows another channel meanwhile
                         chImage.sprite = sprite;
                     }
                 });

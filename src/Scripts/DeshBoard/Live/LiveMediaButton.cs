@@ -102,6 +102,7 @@ public class LiveMediaButton : EnhancedScrollerCellView
             if (sprite != null)
             {
                 contentList[indx].iconsprite = sprite;
+                if (liveContent != content) return; // the cell was given another channel meanwhile
                 mediaButtonImage.color = new Color32(255, 255, 255, 255);
                 mediaButtonImage.sprite = sprite;
             }

@@ -81,6 +81,7 @@ public class MovieMediaButton : EnhancedScrollerCellView
             if (sprite != null)
             {
                 contentList[indx].iconsprite = sprite;
+                if (movieContent != content) return; // the cell was given another movie meanwhile
                 mediaButtonImage.sprite = sprite;
             }
         });

@@ -79,6 +79,7 @@ public class SeriesMediaButton : EnhancedScrollerCellView
             if (sprite != null)
             {
                 contentList[indx].iconsprite = sprite;
+                if (seriesContent != content) return; // the cell was given another series meanwhile
                 mediaButtonImage.sprite = sprite;
             }
         });

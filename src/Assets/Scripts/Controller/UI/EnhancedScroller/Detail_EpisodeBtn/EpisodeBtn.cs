@@ -93,7 +93,8 @@ public class EpisodeBtn : EnhancedScrollerCellView
             {
                 if (sprite != null)
                 {
-                    detailManager.allSeasonsList[seasonIndex].episodes[episodeIndex].epSprite = sprite;
+                    epData.epSprite = sprite;
+                    if (episode != epData) return; // the cell was given another episode meanwhile
                     episodeImage.sprite = sprite;
                     FitImageToFill();
                 }
