@@ -307,6 +307,12 @@ public class AccountTests
         app.Run("wheel -0.5");
         app.Wait(0.5f);
         Assert.InRange(wheel.verticalNormalizedPosition, 0.45f, 0.8f);
+        wheel.verticalNormalizedPosition = 0.1f; // the user drags the list with the pointer still over it
+        app.Wait(0.3f);
+        Assert.Equal(0.1f, wheel.verticalNormalizedPosition);
+        app.Run("wheel 0.25");
+        app.Wait(0.5f);
+        Assert.InRange(wheel.verticalNormalizedPosition, 0.3f, 0.36f);
     }
 
     [Fact]

@@ -9,6 +9,7 @@ public class CustomScrollOnMouseWheel : MonoBehaviour
     [SerializeField] private float targetScrollPosition = 1f; // Target position (1 = top, 0 = bottom)
 
     private float velocity; // Used for SmoothDamp
+    private bool wheelScrolling; // A wheel scroll is still easing to its target
     private RectTransform scrollRectTransform; // Cached RectTransform of ScrollRect
 
     void Awake()
@@ -27,11 +28,16 @@ public class CustomScrollOnMouseWheel : MonoBehaviour
 
         if (scrollDelta != 0)
         {
-            // Update target position with clamping
-            targetScrollPosition = Mathf.Clamp01(targetScrollPosition + scrollDelta * scrollSpeed);
+            // Update target position with clamping, from where the list is unless a wheel scroll is still easing
+            targetScrollPosition = Mathf.Clamp01((wheelScrolling ? targetScrollPosition : scrollRect.verticalNormalizedPosition) + scrollDelta * scrollSpeed);
+            wheelScrolling = true;
         }
+
+        if (!wheelScrolling)
+            return; // Leave a dragged list where the user put it
 
         // Apply SmoothDamp to make it smooth
         scrollRect.verticalNormalizedPosition = Mathf.SmoothDamp(scrollRect.verticalNormalizedPosition, targetScrollPosition, ref velocity, smoothTime);
+        wheelScrolling = System.Math.Abs(scrollRect.verticalNormalizedPosition - targetScrollPosition) > 0.001f;
     }
 }
