@@ -47,7 +47,10 @@ namespace PurpleExample
                 if (command.StartsWith("wait "))
                 {
                     Console.WriteLine("> " + command);
-                    waitUntil = Time.realtimeSinceStartup + float.Parse(command.Substring(5), System.Globalization.CultureInfo.InvariantCulture);
+                    if (float.TryParse(command.Substring(5), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float seconds))
+                        waitUntil = Time.realtimeSinceStartup + seconds;
+                    else
+                        Console.WriteLine("error: not a number of seconds: " + command.Substring(5));
                     continue;
                 }
                 try

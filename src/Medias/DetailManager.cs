@@ -647,6 +647,7 @@ public class DetailManager : MonoBehaviour
             if (upcomingEpgs.Count() == 0)
             {
                 screenManager.IsLoaderActive(false);
+                epgDetailObj.SetActive(false);
                 noEpgFoundObj.SetActive(true);
                 return;
             }
@@ -671,6 +672,10 @@ public class DetailManager : MonoBehaviour
             {
                 nextProName.text = Encoding.UTF8.GetString(Convert.FromBase64String(upcomingEpgs[1].title));
                 nextProDuration.text = $"{GetFormattedTime(upcomingEpgs[1].start_timestamp)} - {GetFormattedTime(upcomingEpgs[1].stop_timestamp)}";
+            }
+            else
+            {
+                nextProName.text = nextProDuration.text = "";
             }
 
             screenManager.SetContent_ForceRebuild(epgDetailObj.GetComponent<RectTransform>());

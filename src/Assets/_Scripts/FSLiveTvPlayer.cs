@@ -235,7 +235,7 @@ public class FSLiveTvPlayer : MonoBehaviour
 
         noEpgFound.SetActive(!dataAvailable);
 
-        startTimer = dataAvailable;
+        startTimer &= dataAvailable; // only the EPG answer starts it, with its own times
 
         if (!dataAvailable)
         {
@@ -420,6 +420,7 @@ public class FSLiveTvPlayer : MonoBehaviour
         if (downsampleRT != null)
         {
             downsampleRT.Release();
+            Destroy(downsampleRT);
             downsampleRT = null;
         }
     }
@@ -446,6 +447,8 @@ public class FSLiveTvPlayer : MonoBehaviour
             Debug.LogWarning("GPU readback failed");
             return;
         }
+        if (downsampleRT == null)
+            return; // the frame check was stopped meanwhile
 
         // 3. Read raw pixels as Color32
         NativeArray<Color32> pixels = req.GetData<Color32>();

@@ -94,7 +94,7 @@ public class FSMoviePlayer : MonoBehaviour
                 response =>
                 {
                     JObject moviePlots = JObject.Parse(response);
-                    moviePlot.text = (string)moviePlots["info"]["plot"];
+                    moviePlot.text = (string)(moviePlots["info"] as JObject)?["plot"] ?? "";
 
                     return;
                 },

@@ -77,6 +77,7 @@ public class LiveTvControllerHide : MonoBehaviour
             if (timeSinceLastClick <= doubleClickThreshold)
             {
                 ToggleFullScreen();
+                lastClickTime = float.NegativeInfinity; // a third click starts a new pair
             }
         }
     }

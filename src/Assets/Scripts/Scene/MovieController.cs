@@ -69,6 +69,7 @@ public class MovieController : MonoBehaviour
             if (timeSinceLastClick <= doubleClickThreshold)
             {
                 ToggleFullScreen();
+                lastClickTime = float.NegativeInfinity; // a third click starts a new pair
             }
         }
     }

@@ -15,12 +15,14 @@ public class PIButtonPrefab : MonoBehaviour
 
     public void SetPIButtonValue()
     {
-        ImageCacheManager.Instance.GetImage(piData.imageUrl, (sprite) =>
+        PIDataClass data = piData;
+        ImageCacheManager.Instance.GetImage(data.imageUrl, (sprite) =>
         {
             if (sprite != null)
             {
+                data.pSprite = sprite;
+                if (piData != data) return; // the button was given another image meanwhile
                 pImage.sprite = sprite;
-                piData.pSprite = sprite;
                 pImage.gameObject.SetActive(true);
             }
         });

@@ -114,13 +114,13 @@ public class EpisodeBtn : EnhancedScrollerCellView
         float targetHeight = 216f;
 
         float scaleFactor;
-        if (spriteAspect > 0)
+        if (spriteAspect > targetWidth / targetHeight)
         {
-            scaleFactor = targetWidth / spriteHeight;
+            scaleFactor = targetHeight / spriteHeight;
         }
         else
         {
-            scaleFactor = targetHeight / spriteWidth;
+            scaleFactor = targetWidth / spriteWidth;
         }
 
         Vector2 newSize = new Vector2(spriteWidth, spriteHeight) * scaleFactor;
