@@ -138,6 +138,20 @@ public class DetailTests
         Assert.True(panel.activeSelf);
     }
 
+    // A poster that answers late stays off the detail once another movie is open.
+    [Fact]
+    public void J25_Late_poster_is_not_shown_for_the_movie_opened_after_it()
+    {
+        using var app = Loaded();
+        app.Server.SlowImages["movie-201.png"] = TimeSpan.FromSeconds(3);
+        app.Run("call DeshBoardManager.Button_Movies");
+        app.Run("call DeshBoardManager.Button_Movies");
+        app.Run("press DetailContentBtn 3");
+        app.UntilLog("Image cached: " + app.Server.BaseUrl + "/images/movie-201.png");
+        Assert.Equal("Northern Lights", app.Text("DetailManager.movieName"));
+        Assert.Same(DataFetchManager.Instance.movieContents.Single(m => m.stream_id == "203").iconsprite, ((Image)app.Value("DetailManager.movieImage")).sprite);
+    }
+
     [Fact]
     public void J26_Series_detail_seasons_episodes_playback_trailer_and_favourite()
     {

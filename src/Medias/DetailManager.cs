@@ -563,6 +563,7 @@ public class DetailManager : MonoBehaviour
                 if (sprite != null)
                 {
                     contentList[index].iconsprite = sprite;
+                    if (openLiveContent.num != content.num) return; // another item is open meanwhile
                     chImage.sprite = sprite;
                 }
             });
@@ -870,6 +871,7 @@ public class DetailManager : MonoBehaviour
                 if (sprite != null)
                 {
                     contentList[index].iconsprite = sprite;
+                    if (openMovieContent.num != content.num) return; // another item is open meanwhile
                     movieImage.sprite = sprite;
                 }
             });
@@ -1059,6 +1061,7 @@ public class DetailManager : MonoBehaviour
                 if (sprite != null)
                 {
                     contentList[index].iconsprite = sprite;
+                    if (openSeriesContent.num != content.num) return; // another item is open meanwhile
                     seriesImage.sprite = sprite;
                 }
             });
