@@ -138,6 +138,20 @@ public class DetailTests
         Assert.True(panel.activeSelf);
     }
 
+    // A poster that answers late stays off the detail once another movie is open.
+    [Fact]
+    public void J25_Late_poster_is_not_shown_for_the_movie_opened_after_it()
+    {
+        using var app = Loaded();
+        app.Server.SlowImages["movie-201.png"] = TimeSpan.FromSeconds(3);
+        app.Run("call DeshBoardManager.Button_Movies");
+        app.Run("call DeshBoardManager.Button_Movies");
+        app.Run("press DetailContentBtn 3");
+        app.UntilLog("Image cached: " + app.Server.BaseUrl + "/images/movie-201.png");
+        Assert.Equal("Northern Lights", app.Text("DetailManager.movieName"));
+        Assert.Same(DataFetchManager.Instance.movieContents.Single(m => m.stream_id == "203").iconsprite, ((Image)app.Value("DetailManager.movieImage")).sprite);
+    }
+
     [Fact]
     public void J26_Series_detail_seasons_episodes_playback_trailer_and_favourite()
     {
@@ -170,6 +184,23 @@ public class DetailTests
         app.Run("call FSSeriesPlayer.EpisodeEndReached");
         Assert.Equal(episodes + "3010201.mp4", player.Url);
         Assert.Equal("The team is back after the summer break.", app.Text("FSSeriesPlayer.episodePlot"));
+    }
+
+    // An episode image that answers late stays with its episode when a season change gives its cell another one.
+    [Fact]
+    public void J26_Late_episode_image_stays_with_its_episode_after_a_season_change()
+    {
+        using var app = Loaded();
+        app.Server.SlowImages["episode-3010101.png"] = TimeSpan.FromSeconds(3);
+        app.Run("call DeshBoardManager.Button_Series");
+        app.Run("call DeshBoardManager.Button_Series");
+        app.Until(() => Rows(app, "EpisodeBtn").FirstOrDefault() == "S1 E1 First Shift");
+        SeasonButtons()[1].onClick.Invoke();
+        app.UntilLog("Image cached: " + app.Server.BaseUrl + "/images/episode-3010101.png");
+        var seasons = DetailManager.Instance.allSeasonsList;
+        Assert.Equal("S2 E1 Return to Orbit", Rows(app, "EpisodeBtn")[0]);
+        Assert.NotNull(seasons[0].episodes[0].epSprite);
+        Assert.Same(seasons[1].episodes[0].epSprite, Scene.Get<Image>(Commands.Clones("EpisodeBtn")[0], "episodeImage").sprite);
     }
 
     [Fact]

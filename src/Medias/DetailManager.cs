@@ -563,6 +563,7 @@ public class DetailManager : MonoBehaviour
                 if (sprite != null)
                 {
                     contentList[index].iconsprite = sprite;
+                    if (openLiveContent.num != content.num) return; // another item is open meanwhile
                     chImage.sprite = sprite;
                 }
             });
@@ -647,6 +648,7 @@ public class DetailManager : MonoBehaviour
             if (upcomingEpgs.Count() == 0)
             {
                 screenManager.IsLoaderActive(false);
+                epgDetailObj.SetActive(false);
                 noEpgFoundObj.SetActive(true);
                 return;
             }
@@ -671,6 +673,10 @@ public class DetailManager : MonoBehaviour
             {
                 nextProName.text = Encoding.UTF8.GetString(Convert.FromBase64String(upcomingEpgs[1].title));
                 nextProDuration.text = $"{GetFormattedTime(upcomingEpgs[1].start_timestamp)} - {GetFormattedTime(upcomingEpgs[1].stop_timestamp)}";
+            }
+            else
+            {
+                nextProName.text = nextProDuration.text = "";
             }
 
             screenManager.SetContent_ForceRebuild(epgDetailObj.GetComponent<RectTransform>());
@@ -865,6 +871,7 @@ public class DetailManager : MonoBehaviour
                 if (sprite != null)
                 {
                     contentList[index].iconsprite = sprite;
+                    if (openMovieContent.num != content.num) return; // another item is open meanwhile
                     movieImage.sprite = sprite;
                 }
             });
@@ -1054,6 +1061,7 @@ public class DetailManager : MonoBehaviour
                 if (sprite != null)
                 {
                     contentList[index].iconsprite = sprite;
+                    if (openSeriesContent.num != content.num) return; // another item is open meanwhile
                     seriesImage.sprite = sprite;
                 }
             });
