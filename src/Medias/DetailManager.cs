@@ -195,15 +195,15 @@ public class DetailManager : MonoBehaviour
     {
         for (int i = 0; i < categorizedList.Count; i++)
         {
-            CategoryBtn obj;
+            CategoryBtn categoryButton;
             if (i >= createdCategoryObjPool.Count)
             {
-                obj = Instantiate(categoryBtn, allCategoryScroll.content);
-                createdCategoryObjPool.Add(obj);
+                categoryButton = Instantiate(categoryBtn, allCategoryScroll.content);
+                createdCategoryObjPool.Add(categoryButton);
             }
-            obj = createdCategoryObjPool[i];
-            obj.SetValue(categorizedList[i].category, categorizedList[i].content.Count);
-            obj.gameObject.SetActive(true);
+            categoryButton = createdCategoryObjPool[i];
+            categoryButton.SetValue(categorizedList[i].category, categorizedList[i].content.Count);
+            categoryButton.gameObject.SetActive(true);
         }
         for (int i = categorizedList.Count; i < createdCategoryObjPool.Count; i++)
         {
@@ -421,7 +421,7 @@ public class DetailManager : MonoBehaviour
     {
         emptyError.text = "";
         
-        string query = text.Trim().ToLower().ToString();
+        string query = text.Trim().ToLower();
     
         if (string.IsNullOrEmpty(query))
         {
@@ -690,15 +690,13 @@ public class DetailManager : MonoBehaviour
     private static string GetFormattedTime(long unixTimestamp)
     {
         DateTime time = ConvertUnixTimestamp(unixTimestamp);
-        string formattedTime = time.ToString("hh:mm");
-        return formattedTime;
+        return time.ToString("hh:mm");
     }
 
     private static DateTime ConvertUnixTimestamp(long unixTimestamp)
     {
         DateTime convertedTime = DateTimeOffset.FromUnixTimeSeconds(unixTimestamp).UtcDateTime;
-        DateTime localTime = convertedTime.ToLocalTime();
-        return localTime;
+        return convertedTime.ToLocalTime();
     }
 
     private bool startTimer;
@@ -890,7 +888,7 @@ public class DetailManager : MonoBehaviour
         }
         
         Debug.Log($"ApiCall: {MaskCredentials(apiEndPoint)}");
-        GlobleManager.SendApiRequest(apiEndPoint, RequestType.GET, null, headers: null, null, success =>
+        GlobleManager.SendApiRequest(apiEndPoint, RequestType.GET, null, body: null, null, success =>
             {
                 Debug.Log("Get Movie Info Response Successfully" + success);
                 movieRateingImage.fillAmount =  openMovieContent.rating_5based / 5;
@@ -903,8 +901,7 @@ public class DetailManager : MonoBehaviour
                 if (!string.IsNullOrEmpty(movieInfo.info.duration))
                 {
                     TimeSpan time = TimeSpan.TryParse(movieInfo.info.duration, out var parsed) ? parsed : TimeSpan.Zero;
-                    var value = $"{time.Hours:D2}h {time.Minutes:D2}m";
-                    movieDuration.text =  value ?? "";
+                    movieDuration.text =  $"{time.Hours:D2}h {time.Minutes:D2}m";
                 }
 
                 moviePlot.text = movieInfo.info.plot;
@@ -1080,7 +1077,7 @@ public class DetailManager : MonoBehaviour
         }
         
         Debug.Log($"ApiCall: {MaskCredentials(apiEndPoint)}");
-        GlobleManager.SendApiRequest(apiEndPoint, RequestType.GET, null, headers: null, null,  
+        GlobleManager.SendApiRequest(apiEndPoint, RequestType.GET, null, body: null, null,  
             success =>
             {
                 Debug.Log("Get series Info Response Successfully");
@@ -1212,7 +1209,7 @@ public class DetailManager : MonoBehaviour
         episodeBtnController.scroller.ReloadData(0);
     }
 
-    public void Button_PlaySeries(List<EpisodeDataClass> episodes, int num)
+    public void Button_PlaySeries(List<EpisodeDataClass> episodes, int episodeIndex)
     {
         if (isSeries)
         {
@@ -1224,7 +1221,7 @@ public class DetailManager : MonoBehaviour
             
                 fsSeriesPlayer.gameObject.SetActive(true);
 
-                fsSeriesPlayer.SetFullScreenSeriesPlayer(episodes, num);
+                fsSeriesPlayer.SetFullScreenSeriesPlayer(episodes, episodeIndex);
             }
         }
     }
@@ -1322,7 +1319,7 @@ public class DetailManager : MonoBehaviour
         }
         
         Debug.Log($"ApiCall: {MaskCredentials(apiEndPoint)}");
-        GlobleManager.SendApiRequest(apiEndPoint, RequestType.GET, null, headers: null, null,  
+        GlobleManager.SendApiRequest(apiEndPoint, RequestType.GET, null, body: null, null,  
             success =>
             {
                 Debug.Log("Get Epg Response Successfully");
@@ -1346,15 +1343,15 @@ public class DetailManager : MonoBehaviour
         
         for (int i = 0; i < groupedEpg.Count; i++)
         {
-            CatchUpDateBtn obj;
+            CatchUpDateBtn dateButton;
             if (i >= createdcatchUpDateBtnPool.Count)
             {
-                obj = Instantiate(catchUpDateButtonPrefab, catchUpDateButtonScroll.content);
-                createdcatchUpDateBtnPool.Add(obj);
+                dateButton = Instantiate(catchUpDateButtonPrefab, catchUpDateButtonScroll.content);
+                createdcatchUpDateBtnPool.Add(dateButton);
             }
-            obj = createdcatchUpDateBtnPool[i];
-            obj.GetComponent<TMP_Text>().text = groupedEpg[i].date;
-            obj.gameObject.SetActive(true);
+            dateButton = createdcatchUpDateBtnPool[i];
+            dateButton.GetComponent<TMP_Text>().text = groupedEpg[i].date;
+            dateButton.gameObject.SetActive(true);
         }
         for (int i = groupedEpg.Count; i < createdcatchUpDateBtnPool.Count; i++)
         {
@@ -1392,9 +1389,9 @@ public class DetailManager : MonoBehaviour
             .ToList();
     }
     
-    private Dictionary<string, List<EpgDataClass>> GroupEpgByDate(List<EpgDataClass> upcomingEpgs)
+    private Dictionary<string, List<EpgDataClass>> GroupEpgByDate(List<EpgDataClass> archiveEpgs)
     {
-        return upcomingEpgs
+        return archiveEpgs
             .GroupBy(epg =>
             {
                 if (global::Extensions.TryParseUnix(epg, epg.start_timestamp.ToString(), out var dt))
@@ -1416,14 +1413,14 @@ public class DetailManager : MonoBehaviour
             );
     }
 
-    public void CatchupDateButtonClick(int num)
+    public void CatchupDateButtonClick(int dateIndex)
     {
-        Debug.Log($"CatchUp {groupedEpg[num].date} Date Button Click");
+        Debug.Log($"CatchUp {groupedEpg[dateIndex].date} Date Button Click");
         for (var i = 0; i < createdcatchUpDateBtnPool.Count; i++)
         {
-            createdcatchUpDateBtnPool[i].gameObject.GetComponent<TMP_Text>().color = i == num ? new Color32(255, 255, 255, 255) : new Color32(255, 255, 255, 150);
+            createdcatchUpDateBtnPool[i].gameObject.GetComponent<TMP_Text>().color = i == dateIndex ? new Color32(255, 255, 255, 255) : new Color32(255, 255, 255, 150);
         }
-        catchUpDetailScroll.currentDateEpgs = groupedEpg[num].epgs;
+        catchUpDetailScroll.currentDateEpgs = groupedEpg[dateIndex].epgs;
         catchUpDetailScroll.scroller.ReloadData(0);
     }
 

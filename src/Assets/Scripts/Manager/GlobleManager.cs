@@ -14,7 +14,7 @@ public static class GlobleManager
 
     #region Api Request
 
-    public static void SendApiRequest(string url, RequestType requestType, Dictionary<string, string> header, string headers, WWWForm form, Action<string> onSuccess, Action<string> onError, bool showError = true)
+    public static void SendApiRequest(string url, RequestType requestType, Dictionary<string, string> header, string body, WWWForm form, Action<string> onSuccess, Action<string> onError, bool showError = true)
     {
         UnityWebRequest request;
         if (form != null)
@@ -25,9 +25,9 @@ public static class GlobleManager
         else
         {
             request = new UnityWebRequest(url, requestType.ToString());
-            if (!string.IsNullOrEmpty(headers))
+            if (!string.IsNullOrEmpty(body))
             {
-                request.uploadHandler = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(headers));
+                request.uploadHandler = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(body));
             }
         }
         request.downloadHandler = new DownloadHandlerBuffer();
