@@ -55,7 +55,7 @@ public class FSLiveTvPlayer : MonoBehaviour
     private DateTime startTime;
     private DateTime stopTime;
 
-    private int num = 0;
+    private int aspectRatioMode = 0;
 
     private RenderTexture downsampleRT;
     private int lastHash = 0;
@@ -325,27 +325,27 @@ public class FSLiveTvPlayer : MonoBehaviour
         rectTransform.offsetMax = new Vector2(0f, 0f);
         rectTransform.localScale = new Vector3(1f, 1f, 1f);
 
-        if (num == 0)
+        if (aspectRatioMode == 0)
         {
             aspectRatioFitter.enabled = true;
             aspectRatioFitter.aspectMode = AspectRatioFitter.AspectMode.FitInParent;
             aspectRatioFitter.aspectRatio = (float)16 / 9;
-            num = 1;
+            aspectRatioMode = 1;
             aspectRationText.text = "Fit";
             Debug.Log("Fit");
         }
-        else if (num == 1)
+        else if (aspectRatioMode == 1)
         {
             rectTransform.anchorMin = new Vector2(0, 0);
             rectTransform.anchorMax = new Vector2(1, 1);
             rectTransform.localScale = new Vector3(1.1f, 1.1f, 1.1f);
-            num = 2;
+            aspectRatioMode = 2;
             aspectRationText.text = "Zoom";
             Debug.Log("Zoom");
         }
-        else if (num == 2)
+        else if (aspectRatioMode == 2)
         {
-            num = 0;
+            aspectRatioMode = 0;
             aspectRationText.text = "Fill";
             Debug.Log("fill");
         }

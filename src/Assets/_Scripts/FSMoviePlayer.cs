@@ -26,7 +26,7 @@ public class FSMoviePlayer : MonoBehaviour
     [SerializeField] private VLCPlayerExample VLCPlayer;
     [SerializeField] private RawImage videoRawImage;
 
-    private int num = 0;
+    private int aspectRatioMode = 0;
     private bool wasPlayingBeforePause = false;
 
     #endregion
@@ -93,8 +93,8 @@ public class FSMoviePlayer : MonoBehaviour
                 GlobleManager.RequestType.GET, null, null, null,
                 response =>
                 {
-                    JObject moviePlots = JObject.Parse(response);
-                    moviePlot.text = (string)(moviePlots["info"] as JObject)?["plot"] ?? "";
+                    JObject movieInfo = JObject.Parse(response);
+                    moviePlot.text = (string)(movieInfo["info"] as JObject)?["plot"] ?? "";
 
                     return;
                 },
@@ -118,14 +118,14 @@ public class FSMoviePlayer : MonoBehaviour
         return string.IsNullOrEmpty(text) || string.IsNullOrEmpty(secret) ? text : text.Replace(secret, "***");
     }
 
-    private string GetAvailableURL(LinksClass urlList)
+    private string GetAvailableURL(LinksClass links)
     {
-        return (urlList.mkv ??
-                urlList.m3u8 ??
-                urlList.ts ??
-                urlList.mp4 ??
-                urlList.avi ??
-                urlList.divx ?? "");
+        return (links.mkv ??
+                links.m3u8 ??
+                links.ts ??
+                links.mp4 ??
+                links.avi ??
+                links.divx ?? "");
     }
 
     #endregion
@@ -156,9 +156,9 @@ public class FSMoviePlayer : MonoBehaviour
         string durationMinutes = ((epgData.stop_timestamp - epgData.start_timestamp) / 60).ToString();
 
         string date;
-        if (DateTime.TryParseExact(epgData.start, "yyyy-MM-ddTHH:mm:ssK", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out var dto))
+        if (DateTime.TryParseExact(epgData.start, "yyyy-MM-ddTHH:mm:ssK", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out var start))
         {
-            date = dto.ToString("yyyy-MM-dd:HH-mm");
+            date = start.ToString("yyyy-MM-dd:HH-mm");
         }
         else
         {
@@ -176,9 +176,9 @@ public class FSMoviePlayer : MonoBehaviour
 
     #endregion
 
-    public void Button_MoveBackForward(int num) // + Forward / - Backward
+    public void Button_MoveBackForward(int direction) // + Forward / - Backward
     {
-        VLCPlayer.SetTime((VLCPlayer.Time + (30000 * num)));
+        VLCPlayer.SetTime((VLCPlayer.Time + (30000 * direction)));
     }
 
     public void Button_Track()
@@ -199,27 +199,27 @@ public class FSMoviePlayer : MonoBehaviour
         rectTransform.offsetMax = new Vector2(0f, 0f);
         rectTransform.localScale = new Vector3(1f, 1f, 1f);
 
-        if (num == 0)
+        if (aspectRatioMode == 0)
         {
             aspectRatioFitter.enabled = true;
             aspectRatioFitter.aspectMode = AspectRatioFitter.AspectMode.FitInParent;
             aspectRatioFitter.aspectRatio = (float)16 / 9;
-            num = 1;
+            aspectRatioMode = 1;
             aspectRationText.text = "Fit";
             Debug.Log("Fit");
         }
-        else if (num == 1)
+        else if (aspectRatioMode == 1)
         {
             rectTransform.anchorMin = new Vector2(0, 0);
             rectTransform.anchorMax = new Vector2(1, 1);
             rectTransform.localScale = new Vector3(1.1f, 1.1f, 1.1f);
-            num = 2;
+            aspectRatioMode = 2;
             aspectRationText.text = "Zoom";
             Debug.Log("Zoom");
         }
-        else if (num == 2)
+        else if (aspectRatioMode == 2)
         {
-            num = 0;
+            aspectRatioMode = 0;
             aspectRationText.text = "Fill";
             Debug.Log("fill");
         }

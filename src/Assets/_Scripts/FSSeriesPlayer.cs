@@ -25,7 +25,7 @@ public class FSSeriesPlayer : MonoBehaviour
     [SerializeField] private RawImage videoRawImage;
     [SerializeField] private int currentVideoIndex;
 
-    private int num = 0;
+    private int aspectRatioMode = 0;
     private List<EpisodeDataClass> playSeriesEpisodes = new List<EpisodeDataClass>();
 
     private bool wasPlayingBeforePause = false;
@@ -34,9 +34,9 @@ public class FSSeriesPlayer : MonoBehaviour
 
     #region SET FULLSCREEN PLAYER
 
-    public void SetFullScreenSeriesPlayer(List<EpisodeDataClass> playingEpisodes, int num)
+    public void SetFullScreenSeriesPlayer(List<EpisodeDataClass> playingEpisodes, int episodeIndex)
     {
-        currentVideoIndex = num;
+        currentVideoIndex = episodeIndex;
         playSeriesEpisodes = playingEpisodes;
         PlayNext();
     }
@@ -87,14 +87,14 @@ public class FSSeriesPlayer : MonoBehaviour
         return string.IsNullOrEmpty(text) || string.IsNullOrEmpty(secret) ? text : text.Replace(secret, "***");
     }
 
-    private string GetAvailableURL(LinksClass urlList)
+    private string GetAvailableURL(LinksClass links)
     {
-        return (urlList.mkv ??
-                urlList.m3u8 ??
-                urlList.ts ??
-                urlList.mp4 ??
-                urlList.avi ??
-                urlList.divx ?? "");
+        return (links.mkv ??
+                links.m3u8 ??
+                links.ts ??
+                links.mp4 ??
+                links.avi ??
+                links.divx ?? "");
     }
 
     #endregion
@@ -120,9 +120,9 @@ public class FSSeriesPlayer : MonoBehaviour
         }
     }
 
-    public void Button_NextAndPerviousEpisode(int num)
+    public void Button_NextAndPerviousEpisode(int offset)
     {
-        int newIndex = currentVideoIndex + num;
+        int newIndex = currentVideoIndex + offset;
         #region Checking
         if (newIndex < 0)
         {
@@ -135,13 +135,13 @@ public class FSSeriesPlayer : MonoBehaviour
             return;
         }
         #endregion
-        currentVideoIndex += num;
+        currentVideoIndex += offset;
         PlayNext();
     }
 
-    public void Button_MoveBackForward(int num) // + Forward / - Backward
+    public void Button_MoveBackForward(int direction) // + Forward / - Backward
     {
-        VLCPlayer.SetTime((VLCPlayer.Time + (30000 * num)));
+        VLCPlayer.SetTime((VLCPlayer.Time + (30000 * direction)));
     }
 
     public void Button_Track()
@@ -162,27 +162,27 @@ public class FSSeriesPlayer : MonoBehaviour
         rectTransform.offsetMax = new Vector2(0f, 0f);
         rectTransform.localScale = new Vector3(1f, 1f, 1f);
 
-        if (num == 0)
+        if (aspectRatioMode == 0)
         {
             aspectRatioFitter.enabled = true;
             aspectRatioFitter.aspectMode = AspectRatioFitter.AspectMode.FitInParent;
             aspectRatioFitter.aspectRatio = (float)16 / 9;
-            num = 1;
+            aspectRatioMode = 1;
             aspectRationText.text = "Fit";
             Debug.Log("Fit");
         }
-        else if (num == 1)
+        else if (aspectRatioMode == 1)
         {
             rectTransform.anchorMin = new Vector2(0, 0);
             rectTransform.anchorMax = new Vector2(1, 1);
             rectTransform.localScale = new Vector3(1.1f, 1.1f, 1.1f);
-            num = 2;
+            aspectRatioMode = 2;
             aspectRationText.text = "Zoom";
             Debug.Log("Zoom");
         }
-        else if (num == 2)
+        else if (aspectRatioMode == 2)
         {
-            num = 0;
+            aspectRatioMode = 0;
             aspectRationText.text = "Fill";
             Debug.Log("fill");
         }
