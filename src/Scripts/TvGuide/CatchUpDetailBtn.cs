@@ -49,13 +49,13 @@ public class CatchUpDetailBtn : EnhancedScrollerCellView
     {
         epgData = epg;
 
-        byte[] decode = Convert.FromBase64String(epgData.title);
-        string result = System.Text.Encoding.UTF8.GetString(decode);
-        detailText.text = result ?? "";
+        byte[] titleBytes = Convert.FromBase64String(epgData.title);
+        string title = System.Text.Encoding.UTF8.GetString(titleBytes);
+        detailText.text = title ?? "";
 
 
-        string localStartTime = DateTimeOffset.FromUnixTimeSeconds(long.Parse(epgData.start_timestamp.ToString())).LocalDateTime.ToString("hh:mm tt");
-        string localEndTime = DateTimeOffset.FromUnixTimeSeconds(long.Parse(epgData.stop_timestamp.ToString())).LocalDateTime.ToString("hh:mm tt");
+        string localStartTime = DateTimeOffset.FromUnixTimeSeconds(epgData.start_timestamp).LocalDateTime.ToString("hh:mm tt");
+        string localEndTime = DateTimeOffset.FromUnixTimeSeconds(epgData.stop_timestamp).LocalDateTime.ToString("hh:mm tt");
 
         timeText.text = localStartTime + " - " + localEndTime;
     }

@@ -31,9 +31,7 @@ public class DetailContentBtnController : MonoBehaviour, IEnhancedScrollerDelega
 
     public float GetCellViewSize(EnhancedScroller scroller, int dataIndex)
     {
-        var cellSize = 80;
-
-        return cellSize;
+        return 80f;
     }
 
     public EnhancedScrollerCellView GetCellView(EnhancedScroller scroller, int dataIndex, int cellIndex)

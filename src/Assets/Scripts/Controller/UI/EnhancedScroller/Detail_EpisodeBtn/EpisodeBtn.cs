@@ -40,10 +40,10 @@ public class EpisodeBtn : EnhancedScrollerCellView
 
         for (int i = 0; i < detailManager.allSeasonsList.Count; i++)
         {
-            var ep = detailManager.allSeasonsList[i].episodes;
-            for (int j = 0; j < ep.Count; j++)
+            var seasonEpisodes = detailManager.allSeasonsList[i].episodes;
+            for (int j = 0; j < seasonEpisodes.Count; j++)
             {
-                episodesList.Add(ep[j]);
+                episodesList.Add(seasonEpisodes[j]);
             }
         }
 

@@ -24,9 +24,7 @@ public class EpisodeBtnController : MonoBehaviour, IEnhancedScrollerDelegate
 
     public float GetCellViewSize(EnhancedScroller scroller, int dataIndex)
     {
-        var cellSize = 216;
-
-        return cellSize;
+        return 216f;
     }
 
     public EnhancedScrollerCellView GetCellView(EnhancedScroller scroller, int dataIndex, int cellIndex)

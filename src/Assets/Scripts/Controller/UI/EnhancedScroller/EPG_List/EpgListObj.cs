@@ -33,10 +33,10 @@ public class EpgListObj : EnhancedScrollerCellView
 
         nowPlaying.SetActive(IsCurrentlyRunning(epg.start_timestamp, epg.stop_timestamp));
 
-        byte[] encodedBytes = Convert.FromBase64String(epg.description);
-        string decodedName = System.Text.Encoding.UTF8.GetString(encodedBytes);
+        byte[] encodedBytesDescription = Convert.FromBase64String(epg.description);
+        string decodedDescription = System.Text.Encoding.UTF8.GetString(encodedBytesDescription);
 
-        proPlotText.text = decodedName ?? "";
+        proPlotText.text = decodedDescription ?? "";
 
         proTimeText.text = FormatTimeRange(epg.start_timestamp, epg.stop_timestamp);
     }

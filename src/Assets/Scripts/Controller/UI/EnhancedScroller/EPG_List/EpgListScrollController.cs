@@ -24,9 +24,7 @@ public class EpgListScrollController : MonoBehaviour, IEnhancedScrollerDelegate
 
     public float GetCellViewSize(EnhancedScroller scroller, int dataIndex)
     {
-        var cellSize = 500;
-
-        return cellSize;
+        return 500f;
     }
 
     public EnhancedScrollerCellView GetCellView(EnhancedScroller scroller, int dataIndex, int cellIndex)
