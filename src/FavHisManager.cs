@@ -122,8 +122,7 @@ public class FavHisManager : MonoBehaviour
         }
         else
         {
-            var favoriteDB = purpleDB.GetAllFavoritesDB().FindAll(f => f.profile_id == profileId);
-            favoriteFromDB = favoriteDB.ToList();
+            favoriteFromDB = purpleDB.GetAllFavoritesDB().FindAll(f => f.profile_id == profileId);
             onSuccess?.Invoke();
         }
     }

@@ -357,11 +357,11 @@ public class DataFetchManager : MonoBehaviour
                     c => c.category_id, c => c.last_modified, c => c.series_id);
 
                 await System.Threading.Tasks.Task.Delay(50);
-                List<LiveContentDataClass> icons = liveContents
+                List<LiveContentDataClass> catchUpChannels = liveContents
                     .Where(c => c.tv_archive == 1)
                     .OrderByDescending(item => item.added)
                     .ToList();
-                categorizedCatchUp = GetCategorizedContent<LiveContentDataClass>(liveCategories, icons,
+                categorizedCatchUp = GetCategorizedContent<LiveContentDataClass>(liveCategories, catchUpChannels,
                     c => c.category_id, c => c.added, c => c.stream_id);
 
                 await System.Threading.Tasks.Task.Delay(100);
@@ -576,11 +576,11 @@ public class DataFetchManager : MonoBehaviour
                     c => c.last_modified, c => c.series_id);
                 await System.Threading.Tasks.Task.Delay(50);
 
-                List<LiveContentDataClass> icons = liveContents
+                List<LiveContentDataClass> catchUpChannels = liveContents
                     .Where(c => c.tv_archive == 1)
                     .OrderByDescending(item => item.added)
                     .ToList();
-                categorizedCatchUp = GetCategorizedContent<LiveContentDataClass>(liveCategories, icons,
+                categorizedCatchUp = GetCategorizedContent<LiveContentDataClass>(liveCategories, catchUpChannels,
                     c => (c.categories != null && c.categories.Count > 0) ? c.categories[0].ToString() : "-99",
                     c => c.added, c => c.stream_id);
 
@@ -649,7 +649,7 @@ public class DataFetchManager : MonoBehaviour
                 m3uLoaderUI.ShowLoader();
                 await System.Threading.Tasks.Task.Delay(100);
 
-                (liveCategories, liveContents) = await FetchXstreamApiAsync(dataFetchPlaylist.m3u_url);
+                (liveCategories, liveContents) = await FetchM3UAsync(dataFetchPlaylist.m3u_url);
                 await Task.Delay(1000);
 
                 purpleDB.SaveCategoryDB(playlistId, "live", liveCategories);
@@ -722,7 +722,7 @@ public class DataFetchManager : MonoBehaviour
 
 
     private static async Task<(List<CategoryDataClass> categories, List<LiveContentDataClass> content)>
-        FetchXstreamApiAsync(string url)
+        FetchM3UAsync(string url)
     {
         var tcs =
             new TaskCompletionSource<(List<CategoryDataClass> categories, List<LiveContentDataClass> content)>();
@@ -738,9 +738,7 @@ public class DataFetchManager : MonoBehaviour
             {
                 try
                 {
-                    var (category, content) = ParseM3UContent(response);
-
-                    tcs.SetResult((category, content));
+                    tcs.SetResult(ParseM3UContent(response));
                 }
                 catch (Exception ex)
                 {
@@ -886,9 +884,9 @@ public class DataFetchManager : MonoBehaviour
         m3uLoaderUI.Reset();
     }
 
-    private async Task ClearDatabase(string playlistId, int num)
+    private async Task ClearDatabase(string playlistId, int dataClear)
     {
-        switch (num)
+        switch (dataClear)
         {
             case 0:
                 purpleDB.DeleteCategoryDB(playlistId, "live");
@@ -1060,7 +1058,7 @@ public class DataFetchManager : MonoBehaviour
         List<TContent> contents,
         Func<TContent, string> getCategoryId,
         Func<TContent, string> getSortTimestamp, // like added, last_modified, etc.
-        Func<TContent, string> streamId
+        Func<TContent, string> getStreamId
     )
     {
         var categorized = categories.Select(category => new Categorized<TContent>
@@ -1090,7 +1088,7 @@ public class DataFetchManager : MonoBehaviour
         {
             category = new CategoryDataClass { category_id = "-3", category_name = "Favorite", parent_id = 0 },
             content = contents.Where(c =>
-                FavHisManager.Instance.favoriteFromDB.Any(f => streamId(c) == f.content_id)).ToList(),
+                FavHisManager.Instance.favoriteFromDB.Any(f => getStreamId(c) == f.content_id)).ToList(),
         });
 
         return categorized;

@@ -121,9 +121,7 @@ public partial class PurpleDB : MonoBehaviour
 
             if (item != null)
             {
-                string id = item.id;
-
-                DeleteProfilesByPlaylistId(id);
+                DeleteProfilesByPlaylistId(item.id);
                 DeleteProfilesByPlaylistId(local_id.ToString());
 
                 dbManager.Delete(item);
@@ -383,7 +381,7 @@ public partial class PurpleDB : MonoBehaviour
     {
         try
         {
-            List<CategoryDataDB> category = new();
+            List<CategoryDataDB> categoryItems = new();
 
             foreach (var cat in CategoryList)
             {
@@ -396,10 +394,10 @@ public partial class PurpleDB : MonoBehaviour
                     category_name = cat.category_name,
                     parent_id = cat.parent_id,
                 };
-                category.Add(cdb);
+                categoryItems.Add(cdb);
             }
 
-            dbManager.InsertAll(category);
+            dbManager.InsertAll(categoryItems);
         }
         catch (Exception e)
         {
