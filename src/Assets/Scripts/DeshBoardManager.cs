@@ -314,7 +314,7 @@ public class DeshBoardManager : MonoBehaviour
     }
 
     //Button Color Management
-    private void ChangeButtonSprite(int num)
+    private void ChangeButtonSprite(int selectedIndex)
     {
         liveScroll.gameObject.SetActive(false);
         movieScroll.gameObject.SetActive(false);
@@ -322,18 +322,17 @@ public class DeshBoardManager : MonoBehaviour
 
         for (int i = 0; i < dataScrollButtons.Count; i++)
         {
-            dataScrollButtons[i].image.material = (i == num) ? screenManager.theme3Mat : screenManager.theme2Mat;
-            dataScrollButtons[i].transform.GetChild(0).GetComponent<Image>().color = (i == num) ? new Color32(255, 255, 255, 255) : new Color32(255, 255, 255, 150);
-            dataScrollButtons[i].transform.GetChild(1).GetComponent<TMP_Text>().color = (i == num) ? new Color32(255, 255, 255, 255) : new Color32(255, 255, 255, 150);
+            dataScrollButtons[i].image.material = (i == selectedIndex) ? screenManager.theme3Mat : screenManager.theme2Mat;
+            dataScrollButtons[i].transform.GetChild(0).GetComponent<Image>().color = (i == selectedIndex) ? new Color32(255, 255, 255, 255) : new Color32(255, 255, 255, 150);
+            dataScrollButtons[i].transform.GetChild(1).GetComponent<TMP_Text>().color = (i == selectedIndex) ? new Color32(255, 255, 255, 255) : new Color32(255, 255, 255, 150);
         }
     }
 
-    private bool CheckOrnageSprite(int num)
+    private bool CheckOrnageSprite(int buttonIndex)
     {
-        return dataScrollButtons[num].image.material == screenManager.theme3Mat;
+        return dataScrollButtons[buttonIndex].image.material == screenManager.theme3Mat;
     }
 
-    //Multiple Request Fix
     private void GetLiveInfo(LiveContentDataClass liveContent)
     {
         screenManager.IsLoaderActive(true);
@@ -482,7 +481,6 @@ public class DeshBoardManager : MonoBehaviour
         chName.text = liveContent.name;
     }
 
-    //Multiple Request Fix
     private void GetMovieInfo(MovieContentDataClass movieContent)
     {
         screenManager.IsLoaderActive(true);
@@ -552,7 +550,6 @@ public class DeshBoardManager : MonoBehaviour
         movieType.text = seriesContent.releaseDate + " | " + seriesContent.genre;
     }
 
-    //Multiple Request Fix
     private void GetCatchUpInfo(LiveContentDataClass catchUpContent)
     {
         screenManager.IsLoaderActive(true);
@@ -701,9 +698,9 @@ public class DeshBoardManager : MonoBehaviour
         chName.text = catchUpContent.name;
     }
 
-    private string GetAvailableURL(LinksClass urlList)
+    private string GetAvailableURL(LinksClass links)
     {
-        return urlList.mkv ?? urlList.m3u8 ?? urlList.ts ?? urlList.mp4 ?? urlList.avi ?? urlList.divx ?? "";
+        return links.mkv ?? links.m3u8 ?? links.ts ?? links.mp4 ?? links.avi ?? links.divx ?? "";
     }
 
     public void CheckBackCall()

@@ -87,16 +87,16 @@ public class AnnouncementManager : MonoBehaviour
         screenManager.announcementScreen.SetActive(true);
         for (int i = 0; i < allAnnounceData.Count; i++)
         {
-            AnnounceObj obj;
+            AnnounceObj announceObj;
             if (i >= announceObjPool.Count)
             {
-                obj = Instantiate(announceObjPrefab, announceScroll.content);
-                announceObjPool.Add(obj);
+                announceObj = Instantiate(announceObjPrefab, announceScroll.content);
+                announceObjPool.Add(announceObj);
             }
 
-            obj = announceObjPool[i];
-            obj.gameObject.SetActive(true);
-            obj.SetData(allAnnounceData[i]);
+            announceObj = announceObjPool[i];
+            announceObj.gameObject.SetActive(true);
+            announceObj.SetData(allAnnounceData[i]);
         }
         for (int i = allAnnounceData.Count; i < announceObjPool.Count; i++)
         {
@@ -112,9 +112,9 @@ public class AnnouncementManager : MonoBehaviour
         Debug.Log($"ApiCall: {url}");
         SendApiRequest(url, RequestType.GET, default, default, default, (response) =>
         {
-            string decryptedEndodedString = DecodeBase64Url(DecodeBase64Url(DecodeBase64Url(DecodeBase64Url(response))));
-            CodeDataParse wrapper = JsonUtility.FromJson<CodeDataParse>(decryptedEndodedString);
-            callback?.Invoke(wrapper);
+            string decodedJson = DecodeBase64Url(DecodeBase64Url(DecodeBase64Url(DecodeBase64Url(response))));
+            CodeDataParse codeData = JsonUtility.FromJson<CodeDataParse>(decodedJson);
+            callback?.Invoke(codeData);
         }, (error) =>
         {
             Debug.LogError("LogingWithCode: " + error);

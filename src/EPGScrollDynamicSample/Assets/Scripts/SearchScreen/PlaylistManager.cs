@@ -235,15 +235,14 @@ public class PlaylistManager : MonoBehaviour
                             string responseData = JObject.Parse(success)["data"].ToString();
 
                             PlaylistDataClass playlistDataServer = JsonConvert.DeserializeObject<PlaylistDataClass>(responseData);
-                            string tokenData = playlistData.auth_token;
-                            playlistDataServer.auth_token = tokenData;
+                            playlistDataServer.auth_token = playlistData.auth_token;
 
                             if (success.Contains("Playlist added successfully"))
                             {
-                                ProfileDataClass proDemo = purpleDB.GetAllProfileDB().Find(p => p.playlist_id == playlistData.local_id.ToString());
-                                if (proDemo != null)
+                                ProfileDataClass demoProfile = purpleDB.GetAllProfileDB().Find(p => p.playlist_id == playlistData.local_id.ToString());
+                                if (demoProfile != null)
                                 {
-                                    purpleDB.DeleteProfileDB(proDemo.local_id);
+                                    purpleDB.DeleteProfileDB(demoProfile.local_id);
                                     Debug.Log("Remove Demo Profile of Local Playlist");
                                 }
                             }
@@ -275,9 +274,9 @@ public class PlaylistManager : MonoBehaviour
 
                                     Debug.Log("Delete Playlist Old Category/Content Data");
 
-                                    foreach (ProfileDataClass prolist in purpleDB.GetAllProfileDB().FindAll(pro => pro.playlist_id == playlistData.id).ToList())
+                                    foreach (ProfileDataClass profile in purpleDB.GetAllProfileDB().FindAll(pro => pro.playlist_id == playlistData.id).ToList())
                                     {
-                                        purpleDB.DeleteFavoritesByProfileId(prolist.profile_id);
+                                        purpleDB.DeleteFavoritesByProfileId(profile.profile_id);
                                     }
                                 }
                             }
@@ -567,29 +566,29 @@ public class PlaylistManager : MonoBehaviour
                 }
 
                 /// Update Same Playlist ...
-                foreach (PlaylistDataClass clPl in cloudData.data)
+                foreach (PlaylistDataClass cloudPlaylist in cloudData.data)
                 {
-                    PlaylistDataClass plExists = purpleDB.GetAllPlaylistsDB().Find(p => p.id == clPl.id);
-                    if (plExists != null)
+                    PlaylistDataClass localPlaylist = purpleDB.GetAllPlaylistsDB().Find(p => p.id == cloudPlaylist.id);
+                    if (localPlaylist != null)
                     {
-                        if (clPl.playlist_name != plExists.playlist_name || clPl.dns != plExists.dns || clPl.username != plExists.username || clPl.password != plExists.password || clPl.m3u_url != plExists.m3u_url)
+                        if (cloudPlaylist.playlist_name != localPlaylist.playlist_name || cloudPlaylist.dns != localPlaylist.dns || cloudPlaylist.username != localPlaylist.username || cloudPlaylist.password != localPlaylist.password || cloudPlaylist.m3u_url != localPlaylist.m3u_url)
                         {
-                            if (clPl.type == "4")
+                            if (cloudPlaylist.type == "4")
                             {
-                                clPl.auth_token = plExists.auth_token;
+                                cloudPlaylist.auth_token = localPlaylist.auth_token;
                             }
 
-                            purpleDB.UpdatePlaylistDB(plExists.local_id, clPl);
+                            purpleDB.UpdatePlaylistDB(localPlaylist.local_id, cloudPlaylist);
 
-                            purpleDB.DeleteCategoryDB(plExists.local_id.ToString(), "live");
-                            purpleDB.DeleteCategoryDB(plExists.local_id.ToString(), "movie");
-                            purpleDB.DeleteCategoryDB(plExists.local_id.ToString(), "series");
+                            purpleDB.DeleteCategoryDB(localPlaylist.local_id.ToString(), "live");
+                            purpleDB.DeleteCategoryDB(localPlaylist.local_id.ToString(), "movie");
+                            purpleDB.DeleteCategoryDB(localPlaylist.local_id.ToString(), "series");
 
-                            purpleDB.DeleteLiveContentDB(plExists.local_id.ToString());
-                            purpleDB.DeleteMovieContentDB(plExists.local_id.ToString());
-                            purpleDB.DeleteSeriesContentDB(plExists.local_id.ToString());
+                            purpleDB.DeleteLiveContentDB(localPlaylist.local_id.ToString());
+                            purpleDB.DeleteMovieContentDB(localPlaylist.local_id.ToString());
+                            purpleDB.DeleteSeriesContentDB(localPlaylist.local_id.ToString());
 
-                            Debug.Log("update Playlist: " + plExists.id);
+                            Debug.Log("update Playlist: " + localPlaylist.id);
                         }
                     }
                 }
