@@ -113,25 +113,25 @@ public class AllLoginManager : MonoBehaviour
     private void FillInputsForEditPlaylist(PlaylistDataClass p)
     {
         playlistNameInput.text = p.playlist_name;
-        if (loginType == 1 || loginType == 4)
+        if (loginType == (int)allLoginData.loginWithXstream || loginType == (int)allLoginData.loginWithOneStalker)
         {
             playlistURLInput.text = p.username;
             passwordInput.text = p.password;
             epgURLInput.text = p.dns;
         }
-        else if (loginType == 2)
+        else if (loginType == (int)allLoginData.loginWithM3U)
         {
             playlistURLInput.text = p.m3u_url;
             epgURLInput.text = p.epg;
         }
     }
 
-    public void Button_LoginOption(int num) => Button_LoginOptionWithPlaylist(num);
-    public void Button_LoginOptionWithPlaylist(int num, PlaylistDataClass oldplaylist = null)
+    public void Button_LoginOption(int loginOption) => Button_LoginOptionWithPlaylist(loginOption);
+    public void Button_LoginOptionWithPlaylist(int loginOption, PlaylistDataClass oldplaylist = null)
     {
         isPlaylistEdit = (oldplaylist != null);
         playlistForEdit = oldplaylist;
-        loginType = num;
+        loginType = loginOption;
         ClearInputs();
 
         if (oldplaylist != null)
@@ -144,7 +144,7 @@ public class AllLoginManager : MonoBehaviour
 
         switch (loginType)
         {
-            case 1:
+            case (int)allLoginData.loginWithXstream:
                 loginTitle.text = "Xstream Playlist URL";
                 playlistNameInput.gameObject.SetActive(true);
                 playlistURLInput.gameObject.SetActive(true);
@@ -153,7 +153,7 @@ public class AllLoginManager : MonoBehaviour
                 SetPlaceholders("Username", "URL");
                 break;
 
-            case 2:
+            case (int)allLoginData.loginWithM3U:
                 loginTitle.text = "M3U Playlist";
                 playlistNameInput.gameObject.SetActive(true);
                 playlistURLInput.gameObject.SetActive(true);
@@ -162,7 +162,7 @@ public class AllLoginManager : MonoBehaviour
                 SetPlaceholders("Playlist URL", "EPG URL");
                 break;
 
-            case 4:
+            case (int)allLoginData.loginWithOneStalker:
                 loginTitle.text = "Onestream Playlist URL";
                 playlistNameInput.gameObject.SetActive(true);
                 playlistURLInput.gameObject.SetActive(true);
@@ -171,7 +171,7 @@ public class AllLoginManager : MonoBehaviour
                 SetPlaceholders("Username", "URL");
                 break;
 
-            case 5:
+            case (int)allLoginData.loginWithCode:
                 if (!isPlaylistEdit)
                 {
                     loginTitle.text = "Login with Code";
@@ -199,7 +199,7 @@ public class AllLoginManager : MonoBehaviour
         optionPanel.SetActive(false);
         loginPanel.SetActive(true);
         activateCodePanel.SetActive(false);
-        if (oldplaylist == null) EventSystem.current.SetSelectedGameObject(loginType == 5 ? playlistURLInput.gameObject : playlistNameInput.gameObject);
+        if (oldplaylist == null) EventSystem.current.SetSelectedGameObject(loginType == (int)allLoginData.loginWithCode ? playlistURLInput.gameObject : playlistNameInput.gameObject);
     }
 
     private void SetPlaceholders(string urlText, string epgText)
@@ -213,10 +213,10 @@ public class AllLoginManager : MonoBehaviour
     {
         switch (loginType)
         {
-            case 1: ProcessXstream(); break;
-            case 2: ProcessM3U(); break;
-            case 4: ProcessOnestream(); break;
-            case 5: ProcessLoginWithCode(); break;
+            case (int)allLoginData.loginWithXstream: ProcessXstream(); break;
+            case (int)allLoginData.loginWithM3U: ProcessM3U(); break;
+            case (int)allLoginData.loginWithOneStalker: ProcessOnestream(); break;
+            case (int)allLoginData.loginWithCode: ProcessLoginWithCode(); break;
         }
     }
 
@@ -238,7 +238,7 @@ public class AllLoginManager : MonoBehaviour
             {
                 //Old Playlist Data Url Or UserName Or Password Changed then needs to Delete All Data and ReAdd Data again
                 Debug.Log("DB Edit");
-                if (((loginType == 1 || loginType == 4) && (edit.dns != pdc.dns || edit.username != pdc.username || edit.password != pdc.password)) || (loginType == 2 && edit.m3u_url != pdc.m3u_url))
+                if (((loginType == (int)allLoginData.loginWithXstream || loginType == (int)allLoginData.loginWithOneStalker) && (edit.dns != pdc.dns || edit.username != pdc.username || edit.password != pdc.password)) || (loginType == (int)allLoginData.loginWithM3U && edit.m3u_url != pdc.m3u_url))
                 {
                     purpleDB.DeleteCategoryDB(edit.local_id.ToString(), "live");
                     purpleDB.DeleteCategoryDB(edit.local_id.ToString(), "movie");
@@ -467,7 +467,7 @@ public class AllLoginManager : MonoBehaviour
                     return;
                 }
 
-                loginCode = playlistURLInput.text.ToString();
+                loginCode = playlistURLInput.text;
                 Debug.Log("CodeValidation_GetSuccess: " + loginCode);
 
                 string decodeUrl = DecodeToken(DecodeToken(DecodeToken(DecodeToken(response))));
@@ -516,7 +516,7 @@ public class AllLoginManager : MonoBehaviour
     {
         logoImage.sprite = screenManager.reBrandAppLogo;
         screenManager.SetActiveScreen(screenManager.allLoginsScreen);
-        Button_LoginOptionWithPlaylist(5);
+        Button_LoginOptionWithPlaylist((int)allLoginData.loginWithCode);
         loginCode = screenManager.reBrandCode;
         codeDataParse = codeData;
 
@@ -604,12 +604,12 @@ public class AllLoginManager : MonoBehaviour
             string apiCall_Get = dns.url + "/player_api.php?username=" + username + "&password=" + password;
             Debug.Log("ApiCall: " + dns.url + "/player_api.php?username=" + username + "&password=***");
 
-            GlobleManager.SendApiRequest(apiCall_Get, GlobleManager.RequestType.GET, null, null, null, p =>
+            GlobleManager.SendApiRequest(apiCall_Get, GlobleManager.RequestType.GET, null, null, null, getResponse =>
             {
-                if (!isValidated) ProcessCodeLoginResponse(p, dns.url);
-            }, get =>
+                if (!isValidated) ProcessCodeLoginResponse(getResponse, dns.url);
+            }, getError =>
             {
-                Debug.LogError($"GET failed on {dns.url}, trying POST... {get}");
+                Debug.LogError($"GET failed on {dns.url}, trying POST... {getError}");
 
                 WWWForm wwwForm = new WWWForm();
                 wwwForm.AddField("username", username);
@@ -618,12 +618,12 @@ public class AllLoginManager : MonoBehaviour
                 string apiCall_Post = dns.url + "/player_api.php";
                 Debug.Log("ApiCall: " + apiCall_Post);
 
-                GlobleManager.SendApiRequest(apiCall_Post, GlobleManager.RequestType.POST, null, null, wwwForm, p2 =>
+                GlobleManager.SendApiRequest(apiCall_Post, GlobleManager.RequestType.POST, null, null, wwwForm, postResponse =>
                 {
-                    if (!isValidated) ProcessCodeLoginResponse(p2, dns.url);
-                }, post =>
+                    if (!isValidated) ProcessCodeLoginResponse(postResponse, dns.url);
+                }, postError =>
                 {
-                    Debug.LogError($"POST failed on {dns.url}: {post}");
+                    Debug.LogError($"POST failed on {dns.url}: {postError}");
 
                     if (!useServerSelection) TryNextDns();
                     else callback?.Invoke(false, dns.url);
@@ -676,10 +676,10 @@ public class AllLoginManager : MonoBehaviour
             }
 
             string playlistType = "5";
-            string playlistName = codeDataParse.app_conf.multi_profile == "true" ? playlistNameInput.text.ToString() : "Purple Player";
+            string playlistName = codeDataParse.app_conf.multi_profile == "true" ? playlistNameInput.text : "Purple Player";
             string playlistDns = codeDataParse.app_dns[serverSelectDropdown.value].url.ToString();
-            string playlistUsername = playlistURLInput.text.ToString();
-            string playlistPassowrd = passwordInput.text.ToString();
+            string playlistUsername = playlistURLInput.text;
+            string playlistPassowrd = passwordInput.text;
             List<PlaylistDataClass> playlists = purpleDB.GetAllPlaylistsDB().FindAll(p => p.type == playlistType);
 
             if (playlists.Any(p => p.playlist_name == playlistName && p.dns == playlistDns && p.username == playlistUsername && p.password == playlistPassowrd))
@@ -738,10 +738,10 @@ public class AllLoginManager : MonoBehaviour
                 else
                 {
                     string playlistType = "5";
-                    string playlistName = codeDataParse.app_conf.multi_profile == "true" ? playlistNameInput.text.ToString() : "Purple Player";
+                    string playlistName = codeDataParse.app_conf.multi_profile == "true" ? playlistNameInput.text : "Purple Player";
                     string playlistDns = dns;
-                    string playlistUsername = playlistURLInput.text.ToString();
-                    string playlistPassowrd = passwordInput.text.ToString();
+                    string playlistUsername = playlistURLInput.text;
+                    string playlistPassowrd = passwordInput.text;
                     List<PlaylistDataClass> playlists = purpleDB.GetAllPlaylistsDB().FindAll(p => p.type == playlistType);
 
                     if (playlists.Any(p => p.playlist_name == playlistName && p.dns == playlistDns && p.username == playlistUsername && p.password == playlistPassowrd))
@@ -768,7 +768,7 @@ public class AllLoginManager : MonoBehaviour
         }
     }
 
-    public void Button_ChangeCode() => Button_LoginOption(5);
+    public void Button_ChangeCode() => Button_LoginOption((int)allLoginData.loginWithCode);
 
     public static string ActivateDeviceCode
     {
@@ -778,7 +778,7 @@ public class AllLoginManager : MonoBehaviour
 
     public void Button_Activate()
     {
-        if (String.IsNullOrEmpty(deviceCodeInput.text.ToString().Trim()))
+        if (String.IsNullOrEmpty(deviceCodeInput.text.Trim()))
         {
             ShowToast("Please enter activation code");
             Debug.Log("Please enter activation code");
@@ -795,7 +795,7 @@ public class AllLoginManager : MonoBehaviour
         screenManager.IsLoaderActive(true);
 
         WWWForm wwwForm = new WWWForm();
-        wwwForm.AddField("device_code", deviceCodeInput.text.ToString());
+        wwwForm.AddField("device_code", deviceCodeInput.text);
         wwwForm.AddField("mac_type", "1");
         wwwForm.AddField("mac_address", SystemInfo.deviceUniqueIdentifier.ToString());
         wwwForm.AddField("ip_address", GetLocalIPAddress());
@@ -811,10 +811,10 @@ public class AllLoginManager : MonoBehaviour
             if (response.Contains("Code Verified successfully"))
             {
                 Debug.Log("verifyDeviceCode_PostSuccess");
-                ActivateDeviceCode = deviceCodeInput.text.ToString();
+                ActivateDeviceCode = deviceCodeInput.text;
 
                 WWWForm wwwFormGetPlaylist = new WWWForm();
-                wwwFormGetPlaylist.AddField("device_code", deviceCodeInput.text.ToString());
+                wwwFormGetPlaylist.AddField("device_code", deviceCodeInput.text);
 
                 string apiUrlGetPlaylist = screenManager.endPointData.endpoint.playlist ?? "";
                 Debug.Log("ApiCall: " + apiUrlGetPlaylist);
@@ -830,9 +830,9 @@ public class AllLoginManager : MonoBehaviour
                         {
                             PlaylistDataClass playlist = playlistResponse.data[i].playlist;
                             List<PlaylistDataClass> playlists = purpleDB.GetAllPlaylistsDB().FindAll(p => p.activate == "true").ToList();
-                            PlaylistDataClass isAlreadyExists = playlists.Find(p => p.id == playlist.id && p.user_id == playlist.user_id);
+                            PlaylistDataClass existingPlaylist = playlists.Find(p => p.id == playlist.id && p.user_id == playlist.user_id);
 
-                            if (isAlreadyExists != null) Debug.Log("Playlist \"" + isAlreadyExists.id + "\" are already Exists.");
+                            if (existingPlaylist != null) Debug.Log("Playlist \"" + existingPlaylist.id + "\" are already Exists.");
                             else
                             {
                                 PlaylistDataClass pdc = new PlaylistDataClass
