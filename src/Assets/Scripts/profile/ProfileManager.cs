@@ -121,9 +121,9 @@ public class ProfileManager : MonoBehaviour
     {
         if (createdProfileObjPool.Count <= 0) return;
 
-        foreach (var profile in createdProfileObjPool)
+        foreach (var profileButton in createdProfileObjPool)
         {
-            profile.deleteButton.SetActive(!profile.deleteButton.activeSelf);
+            profileButton.deleteButton.SetActive(!profileButton.deleteButton.activeSelf);
         }
     }
 
@@ -221,9 +221,9 @@ public class ProfileManager : MonoBehaviour
                 purpleDB.DeleteProfileDB(profile.local_id);
                 PlaylistButtonClick(openPlaylist);
 
-                foreach (var profile in createdProfileObjPool)
+                foreach (var profileButton in createdProfileObjPool)
                 {
-                    profile.deleteButton.SetActive(false);
+                    profileButton.deleteButton.SetActive(false);
                 }
             },
             (error) =>
@@ -358,7 +358,7 @@ public class ProfileManager : MonoBehaviour
             profileFromDB = purpleDB.GetAllProfileDB();
             openPlaylistProfile = profileFromDB.FindAll(p => p.playlist_id == openPlaylist.id).ToList();
 
-            deleletProfile.SetActive(openPlaylistProfile.Count == 0 ? false : true);
+            deleletProfile.SetActive(openPlaylistProfile.Count != 0);
             for (int i = 0; i < openPlaylistProfile.Count; i++)
             {
                 ProfileButtonPrefab profilePrefabObj;
@@ -417,14 +417,14 @@ public class ProfileManager : MonoBehaviour
         {
             try
             {
-                ProfileDataClass localProfile = await UploadProfileToCloud(
+                ProfileDataClass cloudProfile = await UploadProfileToCloud(
                     profile.playlist_id,
                     profile.profile_name,
                     profile.pin,
                     profile.profile_image);
 
-                purpleDB.UpdateWholeProfileDB(profile.local_id, localProfile);
-                Debug.Log($"Synced and updated local profile with cloud ID: {localProfile.profile_id}");
+                purpleDB.UpdateWholeProfileDB(profile.local_id, cloudProfile);
+                Debug.Log($"Synced and updated local profile with cloud ID: {cloudProfile.profile_id}");
             }
             catch (Exception ex)
             {
@@ -441,13 +441,13 @@ public class ProfileManager : MonoBehaviour
         return tcs.Task;
     }
 
-    private Task<ProfileDataClass> UploadProfileToCloud(string playlistId, string profileName, string securePin, string profileImage)
+    private Task<ProfileDataClass> UploadProfileToCloud(string playlistId, string profileName, string pin, string profileImageUrl)
     {
         TaskCompletionSource<ProfileDataClass> tcs = new TaskCompletionSource<ProfileDataClass>();
 
         string url = screenManager.endPointData.endpoint.cloud + "/profiles";
         Debug.Log("ApiCall: " + url);
-        string payload = "{\"playlist_id\":" + JsonConvert.ToString(playlistId) + ",\"profile_name\":" + JsonConvert.ToString(profileName) + ",\"pin\":" + JsonConvert.ToString(securePin) + ",\"parental_pin\":\"\",\"profile_image\":" + JsonConvert.ToString(profileImage) + "}";
+        string payload = "{\"playlist_id\":" + JsonConvert.ToString(playlistId) + ",\"profile_name\":" + JsonConvert.ToString(profileName) + ",\"pin\":" + JsonConvert.ToString(pin) + ",\"parental_pin\":\"\",\"profile_image\":" + JsonConvert.ToString(profileImageUrl) + "}";
 
         GlobleManager.SendApiRequest(
             url,
@@ -568,9 +568,9 @@ public class ProfileManager : MonoBehaviour
             await Task.Delay(200);
 
             var profileInDBButNotInCloud = purpleDB.GetAllProfileDB()
-                .Where(cp => !string.IsNullOrEmpty(cp._id))
+                .Where(lp => !string.IsNullOrEmpty(lp._id))
                 .ToList()
-                .Where(cp => !allcloudprofile.Any(lp => lp._id == cp._id))
+                .Where(lp => !allcloudprofile.Any(cp => cp._id == lp._id))
                 .ToList();
 
             Debug.Log($"Cloud Profile That Not In Cloud But Still In DB: {profileInDBButNotInCloud.Count}");
@@ -589,14 +589,14 @@ public class ProfileManager : MonoBehaviour
             await Task.Delay(200);
 
 
-            foreach (var clPro in allcloudprofile)
+            foreach (var cloudProfile in allcloudprofile)
             {
-                var profile = purpleDB.GetAllProfileDB().Find(p => p._id == clPro._id);
+                var profile = purpleDB.GetAllProfileDB().Find(p => p._id == cloudProfile._id);
                 if (profile != null)
                 {
-                    if (clPro.profile_image != profile.profile_image || clPro.profile_name != profile.profile_name || clPro.pin != profile.pin)
+                    if (cloudProfile.profile_image != profile.profile_image || cloudProfile.profile_name != profile.profile_name || cloudProfile.pin != profile.pin)
                     {
-                        purpleDB.UpdateWholeProfileDB(profile.local_id, clPro);
+                        purpleDB.UpdateWholeProfileDB(profile.local_id, cloudProfile);
                         Debug.Log($"Update Profile: {profile._id}");
                     }
                 }
@@ -610,10 +610,10 @@ public class ProfileManager : MonoBehaviour
 
     private void Get_accessToken(Action<bool> callback = null)
     {
-        var pldc = GlobleManager.GetPurplelogin();
+        var purpleLogin = GlobleManager.GetPurplelogin();
         string apiURL = screenManager.endPointData.endpoint.cloud + "/login";
         Debug.Log("ApiCall: " + apiURL);
-        string json = "{\"username\":" + JsonConvert.ToString(pldc.data.user.user_id) + ",\"password\":\"CLOUD_LOGIN_PASSWORD\"}";
+        string json = "{\"username\":" + JsonConvert.ToString(purpleLogin.data.user.user_id) + ",\"password\":\"CLOUD_LOGIN_PASSWORD\"}";
         Debug.Log(apiURL);
 
         GlobleManager.SendApiRequest(
@@ -622,11 +622,11 @@ public class ProfileManager : MonoBehaviour
             { "Content-Type", "application/json" }
              },
              json, null,
-            (Mresponse) =>
+            (response) =>
             {
-                JObject jsonObject = JObject.Parse(Mresponse);
-                pldc.data.access_token = jsonObject["access_token"]?.ToString();
-                GlobleManager.SavePurpleLogin(pldc);
+                JObject jsonObject = JObject.Parse(response);
+                purpleLogin.data.access_token = jsonObject["access_token"]?.ToString();
+                GlobleManager.SavePurpleLogin(purpleLogin);
                 callback?.Invoke(true);
             },
             (error) =>
@@ -665,7 +665,7 @@ public class ProfileManager : MonoBehaviour
             return;
         }
 
-        if (openPlaylistProfile.Exists(pro => pro.profile_name == nameInput.text.ToString()) && !isProfileEdit)
+        if (openPlaylistProfile.Exists(pro => pro.profile_name == nameInput.text) && !isProfileEdit)
         {
             ShowToast("Profile name should ne unique");
             return;
@@ -880,7 +880,7 @@ public class ProfileManager : MonoBehaviour
 
     public void Button_SubmitOnSetPin()
     {
-        if (string.IsNullOrEmpty(pinInput.text.ToString()))
+        if (string.IsNullOrEmpty(pinInput.text))
         {
             ShowToast("Please enter pin");
             return;
@@ -892,7 +892,7 @@ public class ProfileManager : MonoBehaviour
             return;
         }
 
-        if (string.IsNullOrEmpty(confirmPinInput.text.ToString()))
+        if (string.IsNullOrEmpty(confirmPinInput.text))
         {
             ShowToast("Please Re-Enter pin");
             return;
@@ -908,7 +908,7 @@ public class ProfileManager : MonoBehaviour
             ShowToast("Pin not Matched");
             return;
         }
-        securePin = pinInput.text.ToString();
+        securePin = pinInput.text;
         secureOnImage.SetActive(true);
         setPinPanel.SetActive(false);
     }
@@ -959,16 +959,16 @@ public class ProfileManager : MonoBehaviour
     {
         for (int i = 0; i < allProfileImages.categories.Count; i++)
         {
-            PICategoryPrefab picatprefab;
+            PICategoryPrefab piCategoryObj;
             if (i >= createdPICategoryObjPool.Count)
             {
-                picatprefab = Instantiate(piCategoryPrefab, piCategoryContent.content);
-                createdPICategoryObjPool.Add(picatprefab);
+                piCategoryObj = Instantiate(piCategoryPrefab, piCategoryContent.content);
+                createdPICategoryObjPool.Add(piCategoryObj);
             }
-            picatprefab = createdPICategoryObjPool[i];
-            picatprefab.profileImageList = allProfileImages.categories[i];
-            picatprefab.CreateProfileImageButtons();
-            picatprefab.gameObject.SetActive(true);
+            piCategoryObj = createdPICategoryObjPool[i];
+            piCategoryObj.profileImageList = allProfileImages.categories[i];
+            piCategoryObj.CreateProfileImageButtons();
+            piCategoryObj.gameObject.SetActive(true);
         }
 
         for (int i = allProfileImages.categories.Count; i < createdPICategoryObjPool.Count; i++)
